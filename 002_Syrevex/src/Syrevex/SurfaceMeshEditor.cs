@@ -1,0 +1,88 @@
+using System;
+using UnityEngine;
+
+namespace Syrevex
+{
+   public class SurfaceMeshEditor : MonoBehaviour, MeshEditor
+   {
+      private ScanApplication scanApplication = null;
+      private ADPSurface mADPSurfaceHelper = null;
+      private bool mSurface = false;
+
+      public event EventHandler Completed;
+
+      public bool IsActive
+      {
+         get { return this.mSurface; }
+      }
+
+      public bool UsesApplyButton
+      {
+         get { return false; }
+      }
+
+      public virtual void Start()
+      {
+         this.mADPSurfaceHelper = new ADPSurface();
+         OnSurface();
+      }
+
+      public void SetApplication(ScanApplication app)
+      {
+         this.scanApplication = app;
+      }
+
+      public virtual void SetModalWaitPanel(GameObject waitPanel)
+      {
+      }
+
+      protected void UpdateSurface()
+      {
+         if( this.mADPSurfaceHelper.IsCompleted() )
+         {
+            this.mSurface = false;
+
+            ADP.ADPMesh adpMesh = this.mADPSurfaceHelper.Finish();
+            if ( adpMesh != null )
+            {
+               this.scanApplication.CreateUnityMeshFromADPMesh(adpMesh);
+               this.scanApplication.SetMeshDirty(true);
+            }
+
+            OnEndSurface();
+         }
+      }
+
+      private void Update()
+      {
+         if ( this.mSurface )
+         {
+            UpdateSurface();
+         }
+      }
+
+      public virtual void OnSurface()
+      {
+         this.mADPSurfaceHelper.Start(this.scanApplication.GetADPMesh());
+
+         this.mSurface = true;
+      }
+
+      public virtual void OnEndSurface()
+      {
+         if ( null != Completed )
+         {
+            Completed(this, new System.EventArgs());
+         }
+      }
+
+      public void Apply()
+      {
+      }
+
+      public void Cancel()
+      {
+      }
+      
+   }
+}
