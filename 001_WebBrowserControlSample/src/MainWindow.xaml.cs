@@ -19,6 +19,7 @@ namespace WebBrowserControlSample
         public MainWindow()
         {
             InitializeComponent();
+            this.webBrowser.ObjectForScripting = new ScriptableClass(this);
 
             string cmd = System.Environment.CommandLine;
 
