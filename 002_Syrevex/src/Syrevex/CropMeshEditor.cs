@@ -252,21 +252,21 @@ namespace Syrevex
                         Vector2 TL = new Vector2(mCorner1Raw.x, mCorner2Raw.y);
                         Vector2 BR = new Vector2(mCorner2Raw.x, mCorner1Raw.y);
 
-                        if (EditUtils.isClose(mCorner1Raw, point, mTrackingMouse ? (EditUtils.RangeType.MOUSE) : (EditUtils.RangeType.TOUCH)))
+                        if (EditUtils.isClose(mCorner1Raw, point, mTrackingMouse ? (EditUtils.RangeType.MouseRange) : (EditUtils.RangeType.TouchRange)))
                         {
                             mCorner1Raw = mCorner2Raw;
                             mTrackingPoint = true;
                         }
-                        else if (EditUtils.isClose(mCorner2Raw, point, mTrackingMouse ? (EditUtils.RangeType.MOUSE) : (EditUtils.RangeType.TOUCH)))
+                        else if (EditUtils.isClose(mCorner2Raw, point, mTrackingMouse ? (EditUtils.RangeType.MouseRange) : (EditUtils.RangeType.TouchRange)))
                         {
                             mTrackingPoint = true;
                         }
-                        else if (EditUtils.isClose(TL, point, mTrackingMouse ? (EditUtils.RangeType.MOUSE) : (EditUtils.RangeType.TOUCH)))
+                        else if (EditUtils.isClose(TL, point, mTrackingMouse ? (EditUtils.RangeType.MouseRange) : (EditUtils.RangeType.TouchRange)))
                         {
                             mCorner1Raw = BR;
                             mTrackingPoint = true;
                         }
-                        else if (EditUtils.isClose(BR, point, mTrackingMouse ? (EditUtils.RangeType.MOUSE) : (EditUtils.RangeType.TOUCH)))
+                        else if (EditUtils.isClose(BR, point, mTrackingMouse ? (EditUtils.RangeType.MouseRange) : (EditUtils.RangeType.TouchRange)))
                         {
                             mCorner1Raw = TL;
                             mTrackingPoint = true;

@@ -64,7 +64,7 @@ namespace Syrevex
          {
             this.mFilling = false;
 
-            ADP.ADPMesh adpMesh = this.mADPFillMeshHelper.Finish();
+            ADPMesh adpMesh = this.mADPFillMeshHelper.Finish();
             if ( adpMesh != null )
             {
                this.scanApplication.CreateUnityMeshFromADPMesh(adpMesh);
@@ -400,7 +400,7 @@ namespace Syrevex
             this.createBrush();
          }
 
-         if ( UnityEngine.Event.current.type == EventType.repaint )
+         if ( UnityEngine.Event.current.type == EventType.Repaint )
          {
             if ( this.mMaskIsDirty )
             {

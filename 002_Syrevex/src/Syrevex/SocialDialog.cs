@@ -64,13 +64,13 @@ namespace Syrevex
 
 		IEnumerator Upload_To_Sketchfab() 
 		{
-			Sketchfab_v2 SK = new Sketchfab_v2();
-			SK.GetUserInfo(); // Should finish before Uploading for the info to be used in response.
+			SketchfabConnection SK = new SketchfabConnection();
+			SK.GetUserData(); // Should finish before Uploading for the info to be used in response.
 
 			// title         - (required) High-level classification, e.g. "Jeep Cherokee".
 			// modelPath     - (optional) Path to the model on the file system.	Can be null but has to be provided during finalization.
 			// description   - (optional) Free form text used to provide detailed information about the model e.g. "1999 XJ, automatic transmission, sport package".
-			SK.Upload("MyModelTest", "D:\\export.zip", "Something");
+			SK.UploadModelFile("MyModelTest", "D:\\export.zip", "Something");
 			return null;
 		}
 

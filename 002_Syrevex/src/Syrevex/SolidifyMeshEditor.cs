@@ -42,7 +42,7 @@ namespace Syrevex
          {
             this.mSolidifying = false;
 
-            ADP.ADPMesh adpMesh = this.mADPSolidifyHelper.Finish();
+            ADPMesh adpMesh = this.mADPSolidifyHelper.Finish();
             if ( adpMesh != null )
             {
                this.scanApplication.CreateUnityMeshFromADPMesh(adpMesh);

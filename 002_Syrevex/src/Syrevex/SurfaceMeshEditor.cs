@@ -42,7 +42,7 @@ namespace Syrevex
          {
             this.mSurface = false;
 
-            ADP.ADPMesh adpMesh = this.mADPSurfaceHelper.Finish();
+            ADPMesh adpMesh = this.mADPSurfaceHelper.Finish();
             if ( adpMesh != null )
             {
                this.scanApplication.CreateUnityMeshFromADPMesh(adpMesh);

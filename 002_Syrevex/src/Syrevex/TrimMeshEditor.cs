@@ -82,7 +82,7 @@ namespace Syrevex
          {
             this.mTrimming = false;
 
-            ADP.ADPMesh adpMesh = this.mADPTrimMeshHelper.Finish();
+            ADPMesh adpMesh = this.mADPTrimMeshHelper.Finish();
             if ( adpMesh != null )
             {
                this.scanApplication.CreateUnityMeshFromADPMesh(adpMesh);
@@ -103,7 +103,7 @@ namespace Syrevex
 
       public void OnGUI()
       {
-         if ( UnityEngine.Event.current.type == EventType.repaint )
+         if ( UnityEngine.Event.current.type == EventType.Repaint )
          {
             if ( this.mAllowAdjustment || this.mTrackingPoint || this.mTrimming )
             {
@@ -288,7 +288,7 @@ namespace Syrevex
 
       public virtual void CreateTrimPlane()
       {
-         ADP.ADPMesh adpMesh = this.scanApplication.GetADPMesh();
+         ADPMesh adpMesh = this.scanApplication.GetADPMesh();
 
          float[] bbox = new float[6];
          adpMesh.GetBoundingBox(bbox);

@@ -80,8 +80,8 @@ namespace Syrevex
 		public void OnHelpUpdateManagerDialog()
 		{
 			HelpMenu.SetActive (false);
-			if (!NetworkCheck.Instance.IsInternetAvailable ()) {
-				NetworkCheck.Instance.OpenDialog ();
+			if (!Social.Instance.IsInternetAvailable ()) {
+				Social.Instance.NetworkOpenDialog ();
 				return;
 			}
 			CheckingInterface.SetActive (true);

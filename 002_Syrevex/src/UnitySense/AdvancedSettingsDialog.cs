@@ -1,5 +1,5 @@
 using UnityEngine;
-using Syrevex.ADPFusion2;
+using static Syrevex.ADPFusion2;
 namespace UnitySense
 {
     public class AdvancedSettingsDialog : MonoBehaviour

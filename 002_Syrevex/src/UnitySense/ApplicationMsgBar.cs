@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Syrevex.ADPFusion2;
+using static Syrevex.ADPFusion2;
 
 
 namespace UnitySense {

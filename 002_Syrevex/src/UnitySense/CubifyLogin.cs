@@ -38,9 +38,9 @@ namespace UnitySense {
         public void CubifyLoginRequest()
         {
 
-            if (!NetworkCheck.Instance.IsInternetAvailable())
+            if (!Syrevex.Social.Instance.IsInternetAvailable())
             {
-                NetworkCheck.Instance.OpenDialog();
+                Syrevex.Social.Instance.NetworkOpenDialog();
                 return;
             }
 

@@ -1038,10 +1038,10 @@ namespace UnitySense
         public void OnConnectToCubify()
         {
             HideShareToolbar();
-            if(NetworkCheck.Instance.IsInternetAvailable()) {
+            if(Syrevex.Social.Instance.IsInternetAvailable()) {
                 StartCubifyConnectProcess();
             } else {
-                NetworkCheck.Instance.OpenDialog();
+                Syrevex.Social.Instance.NetworkOpenDialog();
             }
         }
         
@@ -1220,10 +1220,10 @@ namespace UnitySense
         {
             HideShareToolbar();
             shareUILayer.SetActive(false);
-            if(NetworkCheck.Instance.IsInternetAvailable()) {
+            if(Syrevex.Social.Instance.IsInternetAvailable()) {
                 StartShareProcess();
             } else {
-                NetworkCheck.Instance.OpenDialog();
+                Syrevex.Social.Instance.NetworkOpenDialog();
             }
         }
         
@@ -1513,8 +1513,8 @@ namespace UnitySense
                 
                 scanApplication.SaveMeshForPrinting(outputInterfacePath, 1);
                 
-                PrintResult prntResult = scanApplication.LaunchPrint(outputInterfacePath, String.Empty);
-                if(prntResult != PrintResult.SUCCESS)
+                ScanApplication.LaunchPrintResult prntResult = scanApplication.LaunchPrint(outputInterfacePath, String.Empty);
+                if(prntResult != ScanApplication.LaunchPrintResult.Success)
                 {
                     ShowNoPrinterFoundDialogInterface();
                 }

@@ -206,6 +206,7 @@ namespace Secure.Net
             try
             {
                 int read = responseStream.EndRead(result);
+                bool done = false;
                 if ( read > 0 )
                 {
                     char[] charBuffer = new char[BUFFER_SIZE];
@@ -225,17 +226,17 @@ namespace Secure.Net
                             )
                             progress = (float)bytesDownloaded/(float)size;
                             
-                    state.RequestData.Append(Encoding.ASCII.GetString(state.BufferRead,0,read));
+                    state.RequestData.Append(charBuffer,0,bytes);
                     if (progress < 1.0f || size == -1)
                         responseStream.BeginRead(state.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), state);
                     else
-                        isDone = true;
+                        done = true;
                 }
                 else
                 {
-                    isDone = true;
+                    done = true;
                 }
-                if( isDone )
+                if( done )
                 {
                     if (state.RequestData.Length > 0)
                         text = state.RequestData.ToString();
@@ -244,6 +245,7 @@ namespace Secure.Net
 
                     progress = 1.0f;
                     uploadProgress = 1.0f;
+                    isDone = true;
                 }
             }
             catch( System.Exception e )

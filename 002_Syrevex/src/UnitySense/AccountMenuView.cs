@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace UnitySense
+{
+	public class AccountMenuView : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,17 @@
+// Stands in for NGUI's NGUITools: AddChild, a copy of a prefab placed under a parent.
+using UnityEngine;
+
+public static class NGUITools {
+	public static GameObject AddChild(GameObject parent, GameObject prefab) {
+		GameObject go = Object.Instantiate(prefab) as GameObject;
+		if (go != null && parent != null) {
+			Transform t = go.transform;
+			t.parent = parent.transform;
+			t.localPosition = Vector3.zero;
+			t.localRotation = Quaternion.identity;
+			t.localScale = Vector3.one;
+			go.layer = parent.layer;
+		}
+		return go;
+	}
+}

@@ -1,0 +1,22 @@
+// Stands in for NGUI's UIToggle: a checkbox whose value flips on the OnClick message; a change runs onChange.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIToggle : MonoBehaviour {
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+
+	bool mValue;
+
+	public bool value {
+		get { return mValue; }
+		set {
+			if (mValue == value) return;
+			mValue = value;
+			EventDelegate.Execute(onChange);
+		}
+	}
+
+	void OnClick() {
+		if (enabled) value = !value;
+	}
+}

@@ -1,0 +1,167 @@
+// Stand-in for the scanning engine of UnityADP (ADP_Fusion_* v1, ADP_Fusion2_* v2, UnityADP_*): a plain
+// depth camera driven by the settings ADP_CAMERA, ADP_CAMERA_SERIAL, ADP_CAMERA_OBJ and ADP_CAMERA_STATE.
+#include "adp.h"
+#include <cstdlib>
+#include <cstring>
+#include <sys/stat.h>
+
+static std::string env(const char* name) { const char* v = getenv(name); return v ? v : ""; }
+static std::string camera() { return env("ADP_CAMERA"); }	// read at each call: a test may change it
+static bool connected() { return !camera().empty(); }
+static bool state(const char* s) { return connected() && env("ADP_CAMERA_STATE") == s; }
+
+static const char16_t* keep(std::u16string& buf, const std::string& s)
+{
+	buf.clear();
+	for (unsigned char c : s) buf += (char16_t)c;	// ASCII names
+	return buf.c_str();
+}
+
+struct Device {
+	bool streaming = false, scanning = false, paused = false;
+	int record = 0, vertical = 0, autofocus = 0, voxel = 0, target = 0, objectSize = 0, portrait = 0;
+	int trackAssist = 0, brightness = 0, color = 0, faceFocus = 0, drawFocus = 0, textureMode = 0;
+	float box[8] = {0, 0, 0, 0, 0, 0, 0, 0}, distance = 0, offset[3] = {1, 1, 1};
+	std::string working, common, recordDir;
+	bool meshDone = false;
+	uint32_t mesh = 0;
+};
+static Device dev;
+
+// The type the caller asks for is the reported one, except IVCAM, which ScanApplication starts as "PXC".
+static int initialize(const char16_t* type)
+{
+	std::string t = toUtf8(type), c = camera();
+	dev.streaming = !c.empty() && (t == c || (c == "IVCAM" && t == "PXC"));
+	dev.scanning = dev.paused = false;
+	return dev.streaming;
+}
+
+// frames: 320x240 RGBA, the background opaque grey, the reconstruction (ref) clear
+static const int FW = 320, FH = 240;
+static int nextFrame() { return connected() && dev.streaming; }
+static void frame(uint8_t* p, uint8_t grey, uint8_t alpha)
+{
+	if (!p) return;
+	for (int i = 0; i < FW * FH; i++) { p[4 * i] = p[4 * i + 1] = p[4 * i + 2] = grey; p[4 * i + 3] = alpha; }
+}
+
+#define FRAMES(P, GREY, ALPHA) \
+	EXPORT int P##_GetNextFrame() { return nextFrame(); } \
+	EXPORT int P##_GetFrameWidth() { return FW; } \
+	EXPORT int P##_GetFrameHeight() { return FH; } \
+	EXPORT double P##_GetTransmission() { return 1.0; } \
+	EXPORT void P##_GetFrameData(uint8_t* p) { frame(p, GREY, ALPHA); }
+#define BOUNDS(P) \
+	EXPORT double P##_GetFrameBoundsXMin() { return 0; } \
+	EXPORT double P##_GetFrameBoundsYMin() { return 0; } \
+	EXPORT double P##_GetFrameBoundsXMax() { return 1; } \
+	EXPORT double P##_GetFrameBoundsYMax() { return 1; }
+
+FRAMES(ADP_Fusion_Background, 128, 255) BOUNDS(ADP_Fusion_Background)
+FRAMES(ADP_Fusion_Ref, 0, 0) BOUNDS(ADP_Fusion_Ref)
+FRAMES(ADP_Fusion_Color, 128, 255)
+FRAMES(ADP_Fusion2_Background, 128, 255) BOUNDS(ADP_Fusion2_Background)
+FRAMES(ADP_Fusion2_Ref, 0, 0) BOUNDS(ADP_Fusion2_Ref)
+EXPORT void ADP_Fusion2_Color_GetFrameData(uint8_t* p) { frame(p, 128, 255); }
+
+// the members v1 and v2 share, one device behind both
+#define BOTH(RET, NAME, ARGS, BODY) EXPORT RET ADP_Fusion_##NAME ARGS BODY EXPORT RET ADP_Fusion2_##NAME ARGS BODY
+
+BOTH(void, Shutdown, (), { dev.streaming = dev.scanning = dev.paused = false; })
+BOTH(void, SetCommonFolder, (const char16_t* f), { dev.common = toUtf8(f); })
+BOTH(void, SetRecordFolder, (const char16_t* f), { dev.recordDir = toUtf8(f); })
+BOTH(void, SetWorkingFolder, (const char16_t* f), { dev.working = toUtf8(f); })
+BOTH(void, Tick, (), {})
+BOTH(void, RecordColorFrames, (int enable), { dev.record = enable; })
+BOTH(void, Stop, (), { dev.streaming = false; })
+BOTH(int, IsConnected, (), { return connected(); })
+BOTH(int, IsScanning, (), { return connected() && dev.scanning && !dev.paused; })
+BOTH(int, IsTracking, (), { return connected() && !state("lost"); })
+BOTH(int, StartScanning, (), { if (!nextFrame()) return 0; dev.scanning = true; dev.paused = false; return 1; })
+BOTH(void, PauseScanning, (), { if (dev.scanning) dev.paused = true; })
+BOTH(void, ResumeScanning, (), { dev.paused = false; })
+BOTH(void, CancelScanning, (), { dev.scanning = dev.paused = false; })
+BOTH(void, ResetFaceCoverage, (), {})
+BOTH(int, GetHasFocus, (), { return connected(); })
+BOTH(int, GetDriverValid, (), { return connected(); })
+BOTH(int, HasDriverVersion, (int, int, int, int, int, int, int, int), { return connected(); })
+BOTH(int, GetPortrait, (), { return dev.portrait; })
+BOTH(void, SetPortrait, (int v), { dev.portrait = v; })
+BOTH(void, SetBoxWidth, (float w, float min), { dev.box[0] = w; dev.box[1] = min; })
+BOTH(void, SetBoxHeight, (float h, float min), { dev.box[2] = h; dev.box[3] = min; })
+BOTH(void, SetBoxDepth, (float d, float min), { dev.box[4] = d; dev.box[5] = min; })
+BOTH(void, SetBoxDistance, (float d), { dev.distance = d; })
+BOTH(void, SetBoxOffsetScale, (float w, float h, float d), { dev.offset[0] = w; dev.offset[1] = h; dev.offset[2] = d; })
+BOTH(void, SetVerticalAlignment, (int v), { dev.vertical = v; })
+BOTH(void, SetAutofocus, (int v), { dev.autofocus = v; })
+BOTH(void, SetVoxelResolution, (int v), { dev.voxel = v; })
+BOTH(void, SetTimedTextureMode, (), { dev.textureMode = 0; })
+BOTH(void, SetGeomTextureMode, (), { dev.textureMode = 1; })
+
+// The scan's mesh is the ADP_CAMERA_OBJ file (metres), reduced to the vertex limit; 0 without one.
+BOTH(uint32_t, CreateMesh_Start, (int vertexLimit, int singleTexture), {
+	dev.scanning = dev.paused = false;
+	auto m = std::make_shared<Mesh>();
+	dev.meshDone = true;
+	dev.mesh = 0;
+	if (!loadObj(env("ADP_CAMERA_OBJ"), *m, 1) || m->nt() == 0) return 0;
+	if (vertexLimit > 0) decimate(*m, 0, (size_t)vertexLimit);
+	dev.mesh = addMesh(m);
+	return 1;
+})
+BOTH(uint32_t, CreateMesh_IsCompleted, (), { return dev.meshDone; })
+BOTH(uint32_t, CreateMesh_Finish, (), { uint32_t h = dev.mesh; dev.mesh = 0; dev.meshDone = false; return h; })
+
+// ---- v1 only
+static std::u16string gError1, gMode;
+EXPORT void ADP_Fusion_Initialize() {}
+EXPORT int ADP_Fusion_Start(const char16_t* type) { return initialize(type); }
+EXPORT int ADP_Fusion_IsPaused() { return connected() && dev.scanning && dev.paused; }
+EXPORT int ADP_Fusion_GetFacePoints(float*, float*, float*, float*, float*) { return 0; }
+EXPORT int ADP_Fusion_GetWorldFacePoints(float*, float*, float*, float*, float*) { return 0; }
+EXPORT int ADP_Fusion_GetFaceDirection(float*) { return 0; }
+EXPORT int ADP_Fusion_GetFaceCoverage() { return 0; }
+EXPORT float ADP_Fusion_GetFaceRegionCoverage(int) { return 0; }
+EXPORT void ADP_Fusion_EnableFaceAutoFocus(int v) { dev.faceFocus = v; }
+EXPORT int ADP_Fusion_GetFaceAutoFocus() { return dev.faceFocus; }
+EXPORT void ADP_Fusion_SetDrawFocus(int v) { dev.drawFocus = v; }
+EXPORT int ADP_Fusion_GetFocusRegion(int*, int*, int*, int*) { return 0; }
+EXPORT const char16_t* ADP_Fusion_GetError() { return keep(gError1, connected() ? "" : "no camera"); }
+EXPORT const char16_t* ADP_Fusion_GetScanningMode() { return keep(gMode, dev.scanning ? "scanning" : "preview"); }
+
+// ---- v2 only
+static std::u16string gScanner, gSerial;
+EXPORT int ADP_Fusion2_Initialize(const char16_t* type) { return initialize(type); }
+EXPORT void ADP_Fusion2_Start() { dev.streaming = connected(); }
+EXPORT const char16_t* ADP_Fusion2_GetScanner() { return keep(gScanner, camera()); }
+EXPORT const char16_t* ADP_Fusion2_GetSerialNumber()
+{
+	std::string s = env("ADP_CAMERA_SERIAL");
+	return keep(gSerial, !connected() ? "" : s.empty() ? "0000000000" : s);
+}
+EXPORT int ADP_Fusion2_GetCanScan() { return connected(); }
+EXPORT int ADP_Fusion2_GetRequestStop() { return state("holdstill"); }
+EXPORT int ADP_Fusion2_GetIsScanningTooFast() { return state("toofast"); }
+EXPORT int ADP_Fusion2_GetTrackAssistActive() { return dev.trackAssist && state("lost"); }
+EXPORT void ADP_Fusion2_SetTarget(int v) { dev.target = v; }
+EXPORT void ADP_Fusion2_SetObjectSize(int v) { dev.objectSize = v; }
+EXPORT int ADP_Fusion2_GetTrackAssist() { return dev.trackAssist; }
+EXPORT void ADP_Fusion2_SetTrackAssist(int v) { dev.trackAssist = v; }
+EXPORT int ADP_Fusion2_GetBrightnessCorrection() { return dev.brightness; }
+EXPORT void ADP_Fusion2_SetBrightnessCorrection(int v) { dev.brightness = v; }
+EXPORT int ADP_Fusion2_GetColor() { return dev.color; }
+EXPORT void ADP_Fusion2_SetColor(int v) { dev.color = v; }
+
+// ---- library start (Android path): 1 when the folder exists; the caller has created it and
+// copied the engine's files into it, and ignores the answer.
+static std::string gError;
+EXPORT int UnityADP_Initialize(const char16_t* folder)
+{
+	struct stat st;
+	std::string f = toUtf8(folder);
+	bool ok = stat(f.c_str(), &st) == 0 && S_ISDIR(st.st_mode);
+	gError = ok ? "" : "folder not found: " + f;
+	return ok;
+}
+EXPORT const char* UnityADP_GetError() { return gError.c_str(); }
