@@ -5,7 +5,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { WindowsPlayer = 2, Android = 11 }
 
 	public enum SystemLanguage {
 		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese,
@@ -20,12 +20,10 @@ namespace UnityEngine
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public int refreshRate { get; set; }
 	}
 
 	public static class Application
 	{
-		internal static string loadedLevel = "";
 		internal static bool quitRequested, quitCancelled;
 
 		public static string dataPath {
@@ -50,9 +48,7 @@ namespace UnityEngine
 		}
 		public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
 		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static string loadedLevelName { get { return loadedLevel; } }
 
 		public static void OpenURL(string url) {
 			Console.WriteLine("OpenURL " + url);
@@ -64,15 +60,14 @@ namespace UnityEngine
 		public static void LoadLevel(string name) { Player.LoadScene(name); }
 		public static void CaptureScreenshot(string filename) {
 			var t = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+			t.ReadPixels(new Rect(0, 0, t.width, t.height), 0, 0);
 			File.WriteAllBytes(filename, t.EncodeToPNG());
 		}
 	}
 
 	public static class Screen
 	{
-		internal static int setWidth, setHeight;
 		static int Size(int i) {
-			if (setWidth > 0) return i == 0 ? setWidth : setHeight;
 			var s = (Environment.GetEnvironmentVariable("UNITY_SCREEN") ?? "").Split('x', 'X');
 			int v;
 			if (s.Length == 2 && int.TryParse(s[i], out v)) return v;
@@ -83,10 +78,9 @@ namespace UnityEngine
 		public static float dpi {
 			get { float d; var s = Environment.GetEnvironmentVariable("UNITY_DPI"); return s != null && float.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? d : 96; }
 		}
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
 		public static ScreenOrientation orientation { get { return width >= height ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait; } set { } }
 		public static bool fullScreen { get; set; }
-		public static void SetResolution(int w, int h, bool full) { setWidth = w; setHeight = h; fullScreen = full; }
 	}
 
 	public static class Time
@@ -95,11 +89,7 @@ namespace UnityEngine
 		internal static float now;
 		internal static int frames;
 		public static float deltaTime { get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); } }
-		public static float unscaledDeltaTime { get { return deltaTime; } }
 		public static float time { get { return now; } }
-		public static float unscaledTime { get { return now; } }
-		public static float timeScale { get; set; } = 1;
-		public static int frameCount { get { return frames; } }
 		public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 	}
 }

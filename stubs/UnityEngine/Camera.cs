@@ -1,14 +1,7 @@
 // Stands in for UnityEngine.Camera: projections and point conversions with Unity's formulas; it renders nothing.
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
-	public struct Ray
-	{
-		public Vector3 origin, direction;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-		public Vector3 GetPoint(float distance) { return origin + direction * distance; }
-	}
+	public enum CameraClearFlags { Skybox = 1, Color = 2 }
 
 	public sealed class Camera : Behaviour
 	{
@@ -38,7 +31,6 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public static Camera current { get { return null; } }
 
 		float TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		float TargetHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
@@ -46,13 +38,10 @@ namespace UnityEngine
 			get { var r = rect; float w = TargetWidth, h = TargetHeight; return new Rect(r.x * w, r.y * h, r.width * w, r.height * h); }
 			set { float w = TargetWidth, h = TargetHeight; rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h); }
 		}
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
 		public float aspect {
 			get { if (customAspect.HasValue) return customAspect.Value; var r = pixelRect; return r.height > 0 ? r.width / r.height : 1; }
 			set { customAspect = value; }
 		}
-		public void ResetAspect() { customAspect = null; }
 
 		public Matrix4x4 projectionMatrix {
 			get {
@@ -63,11 +52,9 @@ namespace UnityEngine
 			}
 			set { customProjection = value; }
 		}
-		public void ResetProjectionMatrix() { customProjection = null; }
 		public Matrix4x4 worldToCameraMatrix {
 			get { return Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse; }
 		}
-		public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
 
 		public Vector3 WorldToViewportPoint(Vector3 p) {
 			var v = worldToCameraMatrix.MultiplyPoint3x4(p);
@@ -85,12 +72,6 @@ namespace UnityEngine
 			return (proj * worldToCameraMatrix).inverse.MultiplyPoint(new Vector3(2 * v.x - 1, 2 * v.y - 1, ndcZ));
 		}
 		public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(ScreenToViewportPoint(s)); }
-		public Ray ViewportPointToRay(Vector3 v) {
-			var a = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
-			var b = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane + 1));
-			return new Ray(a, b - a);
-		}
-		public Ray ScreenPointToRay(Vector3 s) { return ViewportPointToRay(ScreenToViewportPoint(s)); }
 
 		public void Render() { }
 	}

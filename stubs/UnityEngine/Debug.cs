@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Debug: the log goes to standard output.
+// Stands in for UnityEngine.Debug: the log goes to standard output.
 using System;
 
 namespace UnityEngine
@@ -6,13 +6,8 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void Log(object message, Object context) { Console.WriteLine(message); }
 		public static void LogWarning(object message) { Console.WriteLine(message); }
-		public static void LogWarning(object message, Object context) { Console.WriteLine(message); }
 		public static void LogError(object message) { Console.WriteLine(message); }
-		public static void LogError(object message, Object context) { Console.WriteLine(message); }
 		public static void LogException(Exception exception) { Console.WriteLine(exception); }
-		public static void LogFormat(string format, params object[] args) { Console.WriteLine(format, args); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 	}
 }

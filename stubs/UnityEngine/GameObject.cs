@@ -12,19 +12,16 @@ namespace UnityEngine
 		internal bool active = true;
 		Transform trans;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) {
 			this.name = name;
 			trans = (Transform)AddComponent(typeof(Transform));
 			Player.objects.Add(this);
 		}
-		public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
 
 		public Transform transform { get { return trans; } }
 		public GameObject gameObject { get { return this; } }
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public bool activeSelf { get { return active; } }
 		public bool activeInHierarchy { get { return active && !destroyed && (trans.parent == null || trans.parent.gameObject.activeInHierarchy); } }
@@ -35,8 +32,7 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type) {
 			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (t != null && GetComponent(t) == null) AddComponent(t);
+				if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
 			components.Add(c);
@@ -48,41 +44,27 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
 		public T GetComponent<T>() { foreach (var c in components) if (c is T) return (T)(object)c; return default(T); }
 		public Component GetComponent(string type) { foreach (var c in components) if (c.GetType().Name == type) return c; return null; }
-		public T[] GetComponents<T>() { var l = new List<T>(); foreach (var c in components) if (c is T) l.Add((T)(object)c); return l.ToArray(); }
-		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-		public T GetComponentInChildren<T>(bool includeInactive) { var a = GetComponentsInChildren<T>(includeInactive); return a.Length > 0 ? a[0] : default(T); }
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) {
+		public T GetComponentInChildren<T>() { var a = GetComponentsInChildren<T>(); return a.Length > 0 ? a[0] : default(T); }
+		public T[] GetComponentsInChildren<T>() {
 			var l = new List<T>();
-			Collect(this, l, includeInactive);
+			Collect(this, l);
 			return l.ToArray();
 		}
-		static void Collect<T>(GameObject go, List<T> l, bool inactive) {
-			if (!inactive && !go.activeInHierarchy) return;
+		static void Collect<T>(GameObject go, List<T> l) {
+			if (!go.activeInHierarchy) return;
 			foreach (var c in go.components) if (c is T) l.Add((T)(object)c);
-			foreach (var ch in go.trans.children) Collect(ch.gameObject, l, inactive);
-		}
-		public T GetComponentInParent<T>() {
-			for (var t = trans; t != null; t = t.parent) {
-				if (!t.gameObject.activeInHierarchy) continue;
-				var c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
+			foreach (var ch in go.trans.children) Collect(ch.gameObject, l);
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) {
-			if (!Player.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		public void SendMessage(string methodName) { SendMessage(methodName, null); }
+		public void SendMessage(string methodName, object value) {
+			if (!Player.Send(this, methodName, value)) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) {
-			if (!Broadcast(this, methodName, parameter) && options == SendMessageOptions.RequireReceiver)
+		public void BroadcastMessage(string methodName, object parameter) {
+			if (!Broadcast(this, methodName, parameter)) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+		}
+		public void BroadcastMessage(string methodName, SendMessageOptions options) {
+			if (!Broadcast(this, methodName, null) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 		static bool Broadcast(GameObject go, string method, object value) {
@@ -92,23 +74,19 @@ namespace UnityEngine
 			return any;
 		}
 
-		public static GameObject Find(string name) {
+		public static GameObject Find(string name) { return Find(name, false); }
+		internal static GameObject Find(string name, bool includeInactive) {
 			if (name == null) return null;
 			bool rooted = name.StartsWith("/");
 			var parts = name.Trim('/').Split('/');
 			foreach (var go in Player.objects.ToArray()) {
-				if (go.destroyed || go.name != parts[parts.Length - 1] || !go.activeInHierarchy) continue;
+				if (go.destroyed || go.name != parts[parts.Length - 1] || !(includeInactive || go.activeInHierarchy)) continue;
 				var t = go.trans;
 				int i = parts.Length - 1;
 				while (i > 0 && t.parent != null && t.parent.name == parts[i - 1]) { t = t.parent; i--; }
 				if (i == 0 && (!rooted || t.parent == null)) return go;
 			}
 			return null;
-		}
-		public static GameObject FindWithTag(string tag) { var a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) {
-			return Player.objects.FindAll(g => !g.destroyed && g.tag == tag && g.activeInHierarchy).ToArray();
 		}
 	}
 }

@@ -5,11 +5,9 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum KeyCode {
-		None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
+		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
 		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
 		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Delete = 127,
-		KeypadEnter = 271, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
 		RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
 		Mouse0 = 323, Mouse1, Mouse2
 	}
@@ -18,11 +16,7 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -33,6 +27,7 @@ namespace UnityEngine
 		static readonly List<Action> pending = new List<Action>();
 		internal static readonly List<Event> events = new List<Event>();
 		static Vector3 pos, lastPos, delta;
+		static bool jumped;
 		static string typed = "";
 
 		public static Vector3 mousePosition { get { return pos; } }
@@ -49,8 +44,6 @@ namespace UnityEngine
 		public static bool anyKeyDown { get { return down.Count > 0; } }
 		public static string inputString { get { return typed; } }
 		public static bool GetButton(string name) { return GetMouseButton(Button(name)); }
-		public static bool GetButtonDown(string name) { return GetMouseButtonDown(Button(name)); }
-		public static bool GetButtonUp(string name) { return GetMouseButtonUp(Button(name)); }
 		static int Button(string name) {
 			switch (name) {
 			case "Fire1": return 0;
@@ -64,12 +57,9 @@ namespace UnityEngine
 			case "Mouse X": return delta.x * 0.1f;
 			case "Mouse Y": return delta.y * 0.1f;
 			case "Mouse ScrollWheel": return 0;
-			case "Horizontal": return (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1 : 0) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1 : 0);
-			case "Vertical": return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1 : 0) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1 : 0);
 			}
 			throw new ArgumentException("Input Axis " + name + " is not setup.\n To change the input settings use: Edit -> Project Settings -> Input");
 		}
-		public static float GetAxisRaw(string name) { return GetAxis(name); }
 		public static int touchCount { get { return 0; } }
 		public static Touch[] touches { get { return new Touch[0]; } }
 		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
@@ -79,8 +69,7 @@ namespace UnityEngine
 			KeyCode k;
 			name = name.Trim();
 			if (name.Length == 1 && char.IsDigit(name[0])) return KeyCode.Alpha0 + (name[0] - '0');
-			var n = name.Replace(" ", "").Replace("ctrl", "control").Replace("enter", "return");
-			if (n == "up" || n == "down" || n == "left" || n == "right") n += "arrow";
+			var n = name.Replace(" ", "").Replace("ctrl", "control");
 			if (Enum.TryParse(n, true, out k) && !char.IsDigit(n[0])) return k;
 			throw new ArgumentException("Input Key named: " + name + " is unknown");
 		}
@@ -107,9 +96,10 @@ namespace UnityEngine
 		}
 		internal static void QueueMouse(string action, float x, float y, int button) {
 			pending.Add(() => {
+				jumped |= action != "move";
 				pos = new Vector3(x, y, 0);
 				var k = KeyCode.Mouse0 + button;
-				if (action == "down") { down.Add(k); held.Add(k); events.Add(new Event { type = EventType.MouseDown, button = button, mousePosition = GuiPos, clickCount = 1 }); }
+				if (action == "down") { down.Add(k); held.Add(k); events.Add(new Event { type = EventType.MouseDown, button = button, mousePosition = GuiPos }); }
 				else if (action == "up") { up.Add(k); held.Remove(k); events.Add(new Event { type = EventType.MouseUp, button = button, mousePosition = GuiPos }); }
 				else for (int b = 0; b < 3; b++)
 					if (held.Contains(KeyCode.Mouse0 + b)) { events.Add(new Event { type = EventType.MouseDrag, button = b, mousePosition = GuiPos }); break; }
@@ -122,12 +112,13 @@ namespace UnityEngine
 			var todo = pending.ToArray();
 			pending.Clear();
 			foreach (var a in todo) a();
-			delta = pos - lastPos;
+			delta = jumped ? Vector3.zero : pos - lastPos;
 			lastPos = pos;
+			jumped = false;
 		}
 		internal static void Reset() {
 			held.Clear(); down.Clear(); up.Clear(); release.Clear(); pending.Clear(); events.Clear();
-			pos = lastPos = delta = Vector3.zero; typed = "";
+			pos = lastPos = delta = Vector3.zero; typed = ""; jumped = false;
 		}
 	}
 }

@@ -1,4 +1,5 @@
-// Stands in for UnityEngine.Mesh (and Rendering.IndexFormat), MeshFilter, Renderer, MeshRenderer, Material and Shader: data holders, nothing is drawn.
+// Stands in for UnityEngine.Mesh (and Rendering.IndexFormat), MeshFilter, Renderer, MeshRenderer, Material and
+// Shader: data holders, nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
@@ -18,7 +19,6 @@ namespace UnityEngine
 		Bounds box;
 
 		public Vector3[] vertices { get { return (Vector3[])verts.Clone(); } set { verts = (Vector3[])value.Clone(); } }
-		public int vertexCount { get { return verts.Length; } }
 		public IndexFormat indexFormat { get; set; }
 		public Vector3[] normals { get { return (Vector3[])norms.Clone(); } set { norms = (Vector3[])value.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])uvs.Clone(); } set { uvs = (Vector2[])value.Clone(); } }
@@ -116,7 +116,6 @@ namespace UnityEngine
 		public Texture GetTexture(string name) { Texture t; return textures.TryGetValue(name, out t) ? t : null; }
 		public void SetColor(string name, Color c) { colors[name] = c; }
 		public Color GetColor(string name) { Color c; return colors.TryGetValue(name, out c) ? c : Color.white; }
-		public bool HasProperty(string name) { return true; }
 		public bool SetPass(int pass) { return true; }
 	}
 

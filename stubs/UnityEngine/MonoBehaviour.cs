@@ -45,7 +45,6 @@ namespace UnityEngine
 			return Player.StartCoroutine(this, routine, methodName);
 		}
 		public void StopCoroutine(IEnumerator routine) { Player.StopCoroutines(this, c => c.routine == routine); }
-		public void StopCoroutine(Coroutine routine) { Player.StopCoroutines(this, c => c == routine); }
 		public void StopCoroutine(string methodName) { Player.StopCoroutines(this, c => c.method == methodName); }
 		public void StopAllCoroutines() { Player.StopCoroutines(this, c => true); }
 	}

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Object: names, ids, a destroyed object compares equal to null, destruction, finding.
+// Stands in for UnityEngine.Object: names, a destroyed object compares equal to null, destruction, copies, finding.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,7 +14,6 @@ namespace UnityEngine
 		string objectName = "";
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public int GetInstanceID() { return id; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 		public override int GetHashCode() { return id; }
 		public override bool Equals(object o) { return o == null ? IsNull(this) : o is Object && this == (Object)o; }
@@ -30,19 +29,12 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Player.MarkDestroyed(obj, t); }
 		public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Player.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target) {
 			var go = target as GameObject ?? (target is Component ? ((Component)target).gameObject : null);
 			if (go != null) Player.keep.Add(go.transform.root.gameObject);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			var o = Instantiate(original);
-			var t = o is GameObject ? ((GameObject)o).transform : ((Component)o).transform;
-			t.position = position; t.rotation = rotation;
-			return o;
-		}
 		// A copy of a GameObject copies its children and components; references to objects inside
 		// the copied hierarchy point at their copies. Awake runs once the whole copy exists.
 		public static Object Instantiate(Object original) {
@@ -96,10 +88,8 @@ namespace UnityEngine
 			return v;
 		}
 
-		public static Object FindObjectOfType(Type type) { var a = FindObjectsOfType(type); return a.Length > 0 ? a[0] : null; }
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
-		public static Object[] FindObjectsOfType(Type type) {
+		static Object[] FindObjectsOfType(Type type) {
 			var found = new List<Object>();
 			foreach (var go in Player.objects.ToArray()) {
 				if (go.destroyed || !go.activeInHierarchy) continue;

@@ -20,7 +20,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<KeyValuePair<Object, float>> doomed = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<Tuple<Type, string, int>, MethodInfo> methods = new Dictionary<Tuple<Type, string, int>, MethodInfo>();
 		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		static int building, phase, runFrames;
 		static bool running, inFrame;
@@ -42,7 +42,6 @@ namespace UnityEngine
 			}
 			foreach (var go in objects.ToArray())
 				if (!go.destroyed && go.transform.parent == null && !keep.Contains(go)) DestroyNow(go);
-			Application.loadedLevel = name;
 			building++;
 			try { build(); }
 			finally { building--; }
@@ -51,7 +50,7 @@ namespace UnityEngine
 
 		// ---- messages
 		internal static MethodInfo FindMethod(Type type, string name, int argc) {
-			var key = type.FullName + ":" + name + ":" + argc;
+			var key = Tuple.Create(type, name, argc);
 			MethodInfo found;
 			if (methods.TryGetValue(key, out found)) return found;
 			for (var t = type; found == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -88,7 +87,7 @@ namespace UnityEngine
 				if (ps.Length == 1) {
 					args = new[] { value ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
 					if (value != null && !ps[0].ParameterType.IsInstanceOfType(value)) {
-						Debug.LogError("Failed to call function " + name + " of class " + mb.GetType().Name + "\nCalling function " + name + " with no parameters but the function requires 1.");
+						Debug.LogError("Failed to call function " + name + " of class " + mb.GetType().Name + " with an argument of type " + value.GetType().Name);
 						continue;
 					}
 				}
@@ -331,8 +330,6 @@ namespace UnityEngine
 			Time.now = 0; Time.frames = 0;
 			Application.quitRequested = Application.quitCancelled = false;
 			Application.targetFrameRate = -1;
-			Application.loadedLevel = "";
-			Screen.setWidth = Screen.setHeight = 0;
 			HasQuit = false;
 			runFrames = building = 0;
 		}
@@ -361,6 +358,8 @@ namespace UnityEngine
 				}
 			} catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
 				Console.WriteLine("bad command: " + line);
+			} catch (Exception e) {
+				Debug.LogException(e);
 			}
 		}
 		static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
@@ -391,12 +390,12 @@ namespace UnityEngine
 		static string Unquote(string w) { return w.StartsWith("\"") ? w.Substring(1) : w; }
 		// The object is the longest run of words after the command that GameObject.Find resolves
 		// (names may hold spaces); a quoted word is taken as it is.
-		static GameObject FindTarget(List<string> words, int minRest, out int next) {
+		static GameObject FindTarget(List<string> words, int minRest, bool inactive, out int next) {
 			next = 2;
 			if (words.Count < 2) throw new ArgumentException();
-			if (words[1].StartsWith("\"")) return GameObject.Find(Unquote(words[1]));
+			if (words[1].StartsWith("\"")) return GameObject.Find(Unquote(words[1]), inactive);
 			for (int end = words.Count - minRest; end >= 2; end--) {
-				var go = GameObject.Find(string.Join(" ", words.GetRange(1, end - 1)));
+				var go = GameObject.Find(string.Join(" ", words.GetRange(1, end - 1)), inactive);
 				if (go != null) { next = end; return go; }
 			}
 			return null;
@@ -408,8 +407,8 @@ namespace UnityEngine
 		}
 		static void SendCommand(List<string> words) {
 			int next;
-			var go = FindTarget(words, 1, out next);
-			if (go == null) { Console.WriteLine("not found: " + Unquote(words[1])); return; }
+			var go = FindTarget(words, 1, false, out next);
+			if (go == null) { Console.WriteLine("not found: " + Rest(words.GetRange(0, words.Count - 1), 1)); return; }
 			var method = words[next];
 			var text = Rest(words, next + 1);
 			if (text == null) { go.SendMessage(method); return; }
@@ -432,7 +431,7 @@ namespace UnityEngine
 		}
 		static void TypeCommand(List<string> words) {
 			int next;
-			var go = FindTarget(words, 1, out next);
+			var go = FindTarget(words, 1, false, out next);
 			if (go == null) { Console.WriteLine("not found: " + Unquote(words[1])); return; }
 			var text = Rest(words, next) ?? "";
 			foreach (var name in new[] { "value", "text" })
@@ -444,7 +443,7 @@ namespace UnityEngine
 		}
 		static void LookCommand(List<string> words) {
 			int next;
-			var go = FindTarget(words, 0, out next);
+			var go = FindTarget(words, 0, true, out next);
 			if (go == null) { Console.WriteLine("not found: " + Rest(words, 1)); return; }
 			var path = go.name;
 			for (var t = go.transform.parent; t != null; t = t.parent) path = t.name + "/" + path;

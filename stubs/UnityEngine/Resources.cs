@@ -14,11 +14,7 @@ namespace UnityEngine
 		public override string ToString() { return text; }
 	}
 
-	public class Font : Object
-	{
-		public Material material { get; set; }
-		public bool dynamic { get { return true; } }
-	}
+	public class Font : Object { }
 
 	public static class Resources
 	{

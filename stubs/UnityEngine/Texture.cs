@@ -4,19 +4,17 @@ using System;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
+	public enum FilterMode { Point = 0, Bilinear = 1 }
 
 	public class Texture : Object
 	{
 		internal int w, h;
-		public virtual int width { get { return w; } set { w = value; } }
-		public virtual int height { get { return h; } set { h = value; } }
+		public int width { get { return w; } }
+		public int height { get { return h; } }
 		public TextureWrapMode wrapMode { get; set; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public int anisoLevel { get; set; } = 1;
 	}
 
 	public sealed class Texture2D : Texture
@@ -35,27 +33,13 @@ namespace UnityEngine
 			else { x = Mathf.Clamp(x, 0, w - 1); y = Mathf.Clamp(y, 0, h - 1); }
 			return y * w + x;
 		}
-		Color32 Fix(Color32 c) { if (format == TextureFormat.RGB24 || format == TextureFormat.RGB565) c.a = 255; return c; }
+		Color32 Fix(Color32 c) { if (format == TextureFormat.RGB24) c.a = 255; return c; }
 		public Color GetPixel(int x, int y) { return px[Index(x, y)]; }
 		public void SetPixel(int x, int y, Color c) { px[Index(x, y)] = Fix(c); }
-		public Color GetPixelBilinear(float u, float v) {
-			float x = u * w - 0.5f, y = v * h - 0.5f;
-			int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y);
-			float fx = x - x0, fy = y - y0;
-			var a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
-			var b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
-			return Color.Lerp(a, b, fy);
-		}
 		public Color[] GetPixels() { return Array.ConvertAll(px, c => (Color)c); }
-		public Color[] GetPixels(int x, int y, int bw, int bh) {
-			var r = new Color[bw * bh];
-			for (int j = 0; j < bh; j++) for (int i = 0; i < bw; i++) r[j * bw + i] = GetPixel(x + i, y + j);
-			return r;
-		}
-		public void SetPixels(Color[] colors) { SetPixels(0, 0, w, h, colors); }
-		public void SetPixels(int x, int y, int bw, int bh, Color[] colors) {
-			if (colors.Length < bw * bh) throw new ArgumentException("Array size must be at least width*height");
-			for (int j = 0; j < bh; j++) for (int i = 0; i < bw; i++) px[Index(x + i, y + j)] = Fix(colors[j * bw + i]);
+		public void SetPixels(Color[] colors) {
+			if (colors.Length < px.Length) throw new ArgumentException("Array size must be at least width*height");
+			for (int i = 0; i < px.Length; i++) px[i] = Fix(colors[i]);
 		}
 		public Color32[] GetPixels32() { return (Color32[])px.Clone(); }
 		public void SetPixels32(Color32[] colors) {
@@ -64,9 +48,7 @@ namespace UnityEngine
 		}
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public bool Resize(int width, int height) { w = width; h = height; px = new Color32[w * h]; return true; }
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Resize(width, height); }
 		public void ReadPixels(Rect source, int destX, int destY) {
 			for (int j = 0; j < (int)source.height; j++)
 				for (int i = 0; i < (int)source.width; i++)
@@ -85,15 +67,10 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { w = width; h = height; this.depth = depth; this.format = format; }
+		public RenderTexture(int width, int height, int depth) { w = width; h = height; this.depth = depth; }
 		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
 		public static RenderTexture active { get; set; }
-		bool created;
-		public bool Create() { created = true; return true; }
-		public void Release() { created = false; }
-		public bool IsCreated() { return created; }
+		public bool Create() { return true; }
 	}
 
 	public sealed class Sprite : Object
@@ -101,13 +78,9 @@ namespace UnityEngine
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
 		public Rect textureRect { get { return rect; } }
-		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; }
-		public Bounds bounds { get { return new Bounds(new Vector3(rect.width / 2 - pivot.x, rect.height / 2 - pivot.y) / pixelsPerUnit, new Vector3(rect.width, rect.height) / pixelsPerUnit); } }
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) {
-			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+			return new Sprite { texture = texture, rect = rect };
 		}
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100); }
 	}
 
 	public sealed class SpriteRenderer : Renderer
@@ -119,14 +92,12 @@ namespace UnityEngine
 	public sealed class MovieTexture : Texture
 	{
 		float startedAt = -1;
-		public MovieTexture(float duration = 1) { this.duration = duration; w = h = 16; audioClip = new AudioClip { length = duration, name = "movie" }; }
+		public MovieTexture(float duration = 1) { this.duration = duration; w = h = 16; audioClip = new AudioClip { name = "movie" }; }
 		public float duration { get; private set; }
 		public bool loop { get; set; }
 		public AudioClip audioClip { get; private set; }
 		public bool isPlaying { get { return startedAt >= 0 && (loop || Time.now - startedAt < duration); } }
-		public bool isReadyToPlay { get { return true; } }
 		public void Play() { if (!isPlaying) startedAt = Time.now; }
-		public void Pause() { startedAt = -1; }
 		public void Stop() { startedAt = -1; }
 	}
 }

@@ -5,7 +5,6 @@ namespace UnityEngine.UI
 	public class RawImage : MonoBehaviour
 	{
 		public Texture texture { get; set; }
-		public Color color { get; set; } = Color.white;
 	}
 
 	public class InputField : MonoBehaviour
@@ -13,7 +12,6 @@ namespace UnityEngine.UI
 		public string text { get; set; } = "";
 		public bool isFocused { get; private set; }
 		public void ActivateInputField() { isFocused = true; }
-		public void DeactivateInputField() { isFocused = false; }
 	}
 }
 
@@ -24,9 +22,8 @@ namespace UnityEngine.EventSystems
 	public class EventSystem : MonoBehaviour
 	{
 		public static EventSystem current { get; set; }
-		public GameObject currentSelectedGameObject { get; private set; }
-		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
-		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { currentSelectedGameObject = selected; }
+		GameObject selection;
+		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { selection = selected; }
 		void OnEnable() { current = this; }
 		void OnDisable() { if (current == this) current = null; }
 	}
@@ -42,7 +39,6 @@ namespace UnityEngine.Serialization
 	[System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = true)]
 	public class FormerlySerializedAsAttribute : System.Attribute
 	{
-		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-		public string oldName { get; private set; }
+		public FormerlySerializedAsAttribute(string oldName) { }
 	}
 }

@@ -15,14 +15,8 @@ namespace Syrevex
 				dialog.FileName = defName;
 				dialog.Filter = filter.TrimEnd('\0').Replace('\0', '|');
 				dialog.DefaultExt = defExt.TrimStart('*', '.');
-				if (dialog.ShowDialog() != DialogResult.OK) {
-					return null;
-				}
-				string path = dialog.FileName;
-				if (Path.GetExtension(path) == string.Empty) {
-					path += dialog.Filter.Split('|')[2 * dialog.FilterIndex - 1].TrimStart('*');
-				}
-				return path;
+				// The dialog adds the chosen filter's extension to a name typed without one.
+				return dialog.ShowDialog() == DialogResult.OK ? dialog.FileName : null;
 			}
 		}
 	}
