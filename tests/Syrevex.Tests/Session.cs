@@ -18,11 +18,15 @@ public sealed class Session : IDisposable
 	readonly StringWriter output = new StringWriter();
 	readonly TextWriter console = Console.Out;
 
-	public Session(string camera = "DS4", string settings = "")
+	// settings: the stand-in services' settings for this test, `NAME=value` words. Unless updateCheck,
+	// the weekly update check ran a moment ago, so the start-up doesn't call the update service.
+	public Session(string camera = "DS4", string settings = "", bool updateCheck = false)
 	{
 		Dir = Path.Combine(Path.GetTempPath(), "syrevex-test-" + Guid.NewGuid().ToString("N"));
 		Pdp = Dir + "/pdp";
-		Directory.CreateDirectory(Dir);
+		Directory.CreateDirectory(Pdp + "/system");
+		if (!updateCheck)
+			File.WriteAllText(Pdp + "/system/SenseUpdateCheck.txt", DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString());
 		File.WriteAllText(Dir + "/cube.obj", Cube);
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Pdp);
 		Environment.SetEnvironmentVariable("ADP_CAMERA", camera);
