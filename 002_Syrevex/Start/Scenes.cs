@@ -100,7 +100,11 @@ namespace Syrevex.Start
 			Obj(null, "SocialDialog", typeof(SocialDialog));
 			Obj(null, "SocialMediaManager", typeof(SocialMediaManager));
 			var updates = Obj(null, "UpdateManager", typeof(UpdateManager));
-			named["UpdateManagerDialog"] = Hide(Named(updates, "UpdateDialog"));
+			var updateDialog = named["UpdateManagerDialog"] = Hide(Named(updates, "UpdateDialog"));
+			foreach (var view in new[] { "CheckingInterface", "PromptInterface", "LatestVersionInterface", "DownloadInterface" }) Hide(Named(updateDialog, view));
+			Named(updateDialog, "PromptInterface/DialogCurrentVersionText", typeof(UILabel));
+			Named(updateDialog, "PromptInterface/DialogNewVersionText", typeof(UILabel));
+			Named(updateDialog, "DownloadInterface/downloadPercent", typeof(UILabel));
 			Obj(null, "GallaVo", typeof(GallaVo));
 			if (Environment.GetEnvironmentVariable("SYREVEX_PLAYMODE_TESTS") == "1")
 				Obj(null, "PlayModeTests", typeof(TestScanScript), typeof(UnitySenseTest.TestGalleryScript));

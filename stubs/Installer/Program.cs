@@ -1,5 +1,5 @@
 // Stand-in for the product installer that the update manager downloads and starts: records that it ran
-// (a line of $SERVICES_DATA/installer.log, or of installer.log next to itself when SERVICES_DATA is unset).
+// (a line of $SERVICES_DATA/installer.log; SERVICES_DATA defaults to /tmp/syrevex-services, as for the services).
 using System;
 using System.IO;
 using System.Reflection;
@@ -12,7 +12,7 @@ namespace Installer
 		{
 			string folder = Environment.GetEnvironmentVariable("SERVICES_DATA");
 			if (string.IsNullOrEmpty(folder))
-				folder = AppDomain.CurrentDomain.BaseDirectory;
+				folder = "/tmp/syrevex-services";
 			Directory.CreateDirectory(folder);
 			File.AppendAllText(Path.Combine(folder, "installer.log"), DateTime.Now.ToString("s") + "\t" + Assembly.GetEntryAssembly().Location + "\t" + string.Join(" ", args) + "\n");
 			return 0;

@@ -209,6 +209,7 @@ namespace Syrevex
 				System.IO.File.Delete (UpdateDownloadExe);
 			}
 			//start the downloader
+			UpdateStatus = "NONE";
 			download = new WWWDownload (UpdateDownloadLink, UpdateDownloadExe);
 		}
 

@@ -57,7 +57,7 @@ public class WWWDownload
 
 	private void Completed(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
 	{
-		if (e.Error != null) {
+		if (e.Error != null && !e.Cancelled) {
 			this.error = e.Error.Message;
 		}
 		if (e.Cancelled)
