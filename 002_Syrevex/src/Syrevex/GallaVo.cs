@@ -522,7 +522,7 @@ namespace Syrevex
             string URL = "https://api.3dsprint.com/api/v1/folders?api_token=" + APIToken;
 
             byte[] file = File.ReadAllBytes(file_obj);
-            var dates = System.DateTime.Now.ToString("yyyyMMdd-hhmmss");
+            var dates = System.DateTime.Now.ToString("yyyyMMdd-HHmmss");
             print(dates);
 
             Secure.Net.WWWForm post = new Secure.Net.WWWForm();

@@ -59,7 +59,8 @@ namespace UnitySense {
             else
             {
                 Analytics.Send("CubifyUpload:Upload:Failed");
-
+                meshView.cubifyUploadProgressInterface.SetActive(false);
+                meshView.cubifyUploadInterface.SetActive(true);
             }
         }
 
