@@ -66,6 +66,8 @@ namespace Syrevex.Start
 			Hide(Named(mesh, "cubifyLoginDialog", typeof(CubifyLogin)));
 			Hide(Named(mesh, "facebookShareDialog", typeof(FacebookShareDialogWin)));
 			Hide(Named(mesh, "sketchfabAuthDialog", typeof(SketchfabLoginDialogWin))).GetComponent<SketchfabLoginDialogWin>().meshView = mesh;
+			Named(mesh, "undoRedoToolbar/undoButton", typeof(UIButton));
+			Named(mesh, "undoRedoToolbar/redoButton", typeof(UIButton));
 
 			Hide(Named(shell, "galleryLayer", typeof(GalleryView)));
 			Obj(shell, "galleryLayer/ButtonBar/SaveControls/SaveFileInputField", typeof(UIInput));

@@ -195,6 +195,7 @@ namespace UnitySense
             shareToolbar.SetActive(false);
             finishButton.SetActive(true);
             finishButtonSelected.SetActive(false);
+            ShowUndoRedoToolbar();
         }
         
         public void ShowEditInterface() 
@@ -1000,7 +1001,6 @@ namespace UnitySense
         public void OnFillMeshUnselect()
         {
             CloseAllEditors();
-            SetFillButtonState(MultiButtonStates.NORMAL);
         }
         
         private void UpdateMesh()
