@@ -102,8 +102,12 @@ namespace Syrevex.Start
 			var updates = Obj(null, "UpdateManager", typeof(UpdateManager));
 			named["UpdateManagerDialog"] = Hide(Named(updates, "UpdateDialog"));
 			Obj(null, "GallaVo", typeof(GallaVo));
-			if (Environment.GetEnvironmentVariable("SYREVEX_PLAYMODE_TESTS") == "1")
-				Obj(null, "PlayModeTests", typeof(TestScanScript), typeof(UnitySenseTest.TestGalleryScript));
+			// The project's play-mode checks, one at a time: the scan's start disables the gallery button.
+			var checks = Environment.GetEnvironmentVariable("SYREVEX_PLAYMODE_TESTS");
+			if (checks == "scan")
+				Obj(null, "PlayModeTests", typeof(TestScanScript));
+			if (checks == "gallery")
+				Obj(null, "PlayModeTests", typeof(UnitySenseTest.TestGalleryScript));
 			End();
 		}
 

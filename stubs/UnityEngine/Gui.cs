@@ -1,5 +1,8 @@
 // Stands in for Unity's immediate-mode GUI and low-level drawing (Event, GUI, GUILayout, GUIStyle, GUISkin, GL,
-// Graphics): events are real, drawing does nothing; a GUILayout window runs its function.
+// Graphics): events are real, drawing does nothing but keep the labels of the last repaint (`look` shows them);
+// a GUILayout window runs its function.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
@@ -40,7 +43,10 @@ namespace UnityEngine
 	{
 		public delegate void WindowFunction(int id);
 		public static GUISkin skin { get; set; }
-		public static void Label(Rect position, string text, GUIStyle style) { }
+		internal static readonly List<KeyValuePair<GameObject, string>> labels = new List<KeyValuePair<GameObject, string>>();
+		public static void Label(Rect position, string text, GUIStyle style) {
+			if (Event.current != null && Event.current.type == EventType.Repaint && Player.drawing != null) labels.Add(new KeyValuePair<GameObject, string>(Player.drawing.gameObject, text));
+		}
 	}
 
 	public static class GUILayout

@@ -107,7 +107,7 @@ namespace UnityEngine
 		}
 		internal static void BeginFrame() {
 			down.Clear(); up.Clear(); events.Clear(); typed = "";
-			foreach (var k in release) { held.Remove(k); up.Add(k); events.Add(new Event { type = EventType.KeyUp, keyCode = k, character = Character(k), mousePosition = GuiPos }); }
+			foreach (var k in release) { held.Remove(k); up.Add(k); events.Add(new Event { type = EventType.KeyUp, keyCode = k, mousePosition = GuiPos }); }
 			release.Clear();
 			var todo = pending.ToArray();
 			pending.Clear();

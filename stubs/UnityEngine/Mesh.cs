@@ -1,12 +1,6 @@
-// Stands in for UnityEngine.Mesh (and Rendering.IndexFormat), MeshFilter, Renderer, MeshRenderer, Material and
+// Stands in for UnityEngine.Mesh, MeshFilter, Renderer, MeshRenderer, Material and
 // Shader: data holders, nothing is drawn.
 using System.Collections.Generic;
-using UnityEngine.Rendering;
-
-namespace UnityEngine.Rendering
-{
-	public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
-}
 
 namespace UnityEngine
 {
@@ -19,7 +13,6 @@ namespace UnityEngine
 		Bounds box;
 
 		public Vector3[] vertices { get { return (Vector3[])verts.Clone(); } set { verts = (Vector3[])value.Clone(); } }
-		public IndexFormat indexFormat { get; set; }
 		public Vector3[] normals { get { return (Vector3[])norms.Clone(); } set { norms = (Vector3[])value.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])uvs.Clone(); } set { uvs = (Vector2[])value.Clone(); } }
 		public Color[] colors { get { return (Color[])cols.Clone(); } set { cols = (Color[])value.Clone(); } }

@@ -25,6 +25,7 @@ namespace UnityEngine
 		static int building, phase, runFrames;
 		static bool running, inFrame;
 		static string programName;
+		internal static MonoBehaviour drawing;
 
 		public static string ProgramName {
 			get { return programName ?? (Assembly.GetEntryAssembly() != null ? Assembly.GetEntryAssembly().GetName().Name : "Syrevex"); }
@@ -231,7 +232,8 @@ namespace UnityEngine
 		static void Each(string message, bool needStarted) {
 			phase++;
 			foreach (var mb in behaviours.ToArray())
-				if (mb.live && (mb.started || !needStarted)) Call(mb, message);
+				if (mb.live && (mb.started || !needStarted)) { drawing = mb; Call(mb, message); }
+			drawing = null;
 		}
 		static void Frame() {
 			inFrame = true;
@@ -256,6 +258,7 @@ namespace UnityEngine
 			}
 			var evs = new List<Event>(Input.events);
 			evs.Add(new Event { type = EventType.Repaint, mousePosition = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y) });
+			GUI.labels.Clear();
 			foreach (var e in evs) {
 				Event.current = new Event { type = EventType.Layout, mousePosition = e.mousePosition };
 				Each("OnGUI", true);
@@ -459,6 +462,7 @@ namespace UnityEngine
 					try { v = p.GetValue(c, null); } catch (Exception) { continue; }
 					Console.WriteLine(indent + c.GetType().Name + "." + name + ": " + v);
 				}
+			foreach (var l in GUI.labels) if (l.Key == go) Console.WriteLine(indent + "GUI.Label: " + l.Value);
 			foreach (var ch in go.transform.children)
 				if (ch.gameObject.activeSelf) {
 					Console.WriteLine(indent + ch.name);

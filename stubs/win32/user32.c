@@ -9,7 +9,7 @@ typedef struct { int32_t x, y; } POINT;
 
 #define WINDOW ((void*)0x10010)
 static uint16_t title[256] = {'S', 'y', 'r', 'e', 'v', 'e', 'x', 0};
-static int show = 1, moved = 0, wx, wy, ww, wh, rotation = 0;
+static int show = 1, moved = 0, iconic = 0, wx, wy, ww, wh, rotation = 0;
 
 /* AR_ENABLED (0) on a portrait screen, taken as a tablet with a rotation sensor; else AR_NOSENSOR. */
 int GetAutoRotationState(uint32_t* state)
@@ -60,11 +60,13 @@ int ShowWindow(void* hwnd, int cmd)
 	int was = show;
 	if (hwnd != WINDOW) return 0;
 	show = cmd != 0;
+	iconic = cmd == 6;	/* SW_MINIMIZE */
 	if (cmd == 3) moved = 0;	/* SW_MAXIMIZE: the whole screen again */
 	return was;
 }
 
 int IsWindowVisible(void* hwnd) { return hwnd == WINDOW && show; }
+int IsIconic(void* hwnd) { return hwnd == WINDOW && iconic; }
 
 typedef int (*WNDENUMPROC)(void*, intptr_t);
 int EnumWindows(WNDENUMPROC proc, intptr_t param)

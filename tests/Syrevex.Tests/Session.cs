@@ -20,10 +20,12 @@ public sealed class Session : IDisposable
 
 	// settings: the stand-in services' settings for this test, `NAME=value` words. Unless updateCheck,
 	// the weekly update check ran a moment ago, so the start-up doesn't call the update service.
-	public Session(string camera = "DS4", string settings = "", bool updateCheck = false)
+	// pdp: a persistent data folder to reuse (the caller deletes it).
+	public Session(string camera = "DS4", string settings = "", bool updateCheck = false, string pdp = null)
 	{
 		Dir = Path.Combine(Path.GetTempPath(), "syrevex-test-" + Guid.NewGuid().ToString("N"));
-		Pdp = Dir + "/pdp";
+		Pdp = pdp ?? Dir + "/pdp";
+		Directory.CreateDirectory(Dir);
 		Directory.CreateDirectory(Pdp + "/system");
 		if (!updateCheck)
 			File.WriteAllText(Pdp + "/system/SenseUpdateCheck.txt", DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString());

@@ -54,15 +54,15 @@ namespace Syrevex
 		}
 
 		/// <summary>
-		/// Builds the Unity mesh from the native one: vertices verbatim, 32-bit triangles, one
-		/// sub-mesh and material per texture, else vertex colours; normals are computed here.
+		/// Builds the Unity mesh from the native one: vertices verbatim (capped at 50 000, within
+		/// 16-bit indices), one sub-mesh and material per texture, else vertex colours; normals
+		/// are computed here.
 		/// </summary>
 		public void CreateUnityMeshFromADPMesh(ADPMesh adpMesh, GameObject meshObject)
 		{
 			mADPMesh = adpMesh;
 
 			Mesh mesh = new Mesh();
-			mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
 			List<Material> materials = new List<Material>();
 
 			if (adpMesh.HasTexture())

@@ -334,7 +334,7 @@ namespace UnitySense
             CMDLineParser.Option matchZinStartUp = parser.AddBoolSwitch("--once", "Tells Sense to close when the scan is completed");
             matchZinStartUp.AddAlias("/Once");
             CMDLineParser.Option modelFilePath = parser.AddStringParameter("--output=", "The complete file name and path to save out when completing the scan", true);
-            matchZinStartUp.AddAlias("/Output");
+            modelFilePath.AddAlias("/Output");
  
 
             try
