@@ -25,6 +25,7 @@ struct Device {
 	std::string working, common, recordDir;
 	bool meshDone = false;
 	uint32_t mesh = 0;
+	int meshPolls = 0;
 };
 static Device dev;
 
@@ -100,17 +101,19 @@ BOTH(void, SetTimedTextureMode, (), { dev.textureMode = 0; })
 BOTH(void, SetGeomTextureMode, (), { dev.textureMode = 1; })
 
 // The scan's mesh is the ADP_CAMERA_OBJ file (metres), reduced to the vertex limit; 0 without one.
+// Building it takes 750 polls of IsCompleted (25 s at 30 frames a second), as a real build takes its time.
 BOTH(uint32_t, CreateMesh_Start, (int vertexLimit, int singleTexture), {
 	dev.scanning = dev.paused = false;
 	auto m = std::make_shared<Mesh>();
 	dev.meshDone = true;
+	dev.meshPolls = 0;
 	dev.mesh = 0;
 	if (!loadObj(env("ADP_CAMERA_OBJ"), *m, 1) || m->nt() == 0) return 0;
 	if (vertexLimit > 0) decimate(*m, 0, (size_t)vertexLimit);
 	dev.mesh = addMesh(m);
 	return 1;
 })
-BOTH(uint32_t, CreateMesh_IsCompleted, (), { return dev.meshDone; })
+BOTH(uint32_t, CreateMesh_IsCompleted, (), { return dev.meshDone && ++dev.meshPolls >= 750; })
 BOTH(uint32_t, CreateMesh_Finish, (), { uint32_t h = dev.mesh; dev.mesh = 0; dev.meshDone = false; return h; })
 
 // ---- v1 only

@@ -459,6 +459,12 @@ namespace UnityEngine
 					try { v = p.GetValue(c, null); } catch (Exception) { continue; }
 					Console.WriteLine(indent + c.GetType().Name + "." + name + ": " + v);
 				}
+			var mf = go.GetComponent<MeshFilter>();
+			if (mf != null && mf.sharedMesh != null) {
+				var b = mf.sharedMesh.bounds;
+				Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}MeshFilter: {1} vertices, bounds ({2:F3}, {3:F3}, {4:F3}) to ({5:F3}, {6:F3}, {7:F3})",
+					indent, mf.sharedMesh.vertices.Length, b.min.x, b.min.y, b.min.z, b.max.x, b.max.y, b.max.z));
+			}
 			foreach (var ch in go.transform.children)
 				if (ch.gameObject.activeSelf) {
 					Console.WriteLine(indent + ch.name);

@@ -631,7 +631,7 @@ namespace UnitySense
         /// <returns></returns>
         private IEnumerator StartScanCountDown()
         {
-            if (scanApplication.GetCountDownTimeDuration() > 0)
+            if (scanApplication.IsCountdownTimerEnabled() && scanApplication.GetCountDownTimeDuration() > 0)
             {
                 //State: counting down
                 SetScannerState(ScanStates.COUNT_DOWN);
