@@ -225,7 +225,7 @@ public class StartUpTests
 			using (var s = new Session()) {
 				s.Until(() => Session.Find("PlayModeTests") != null);
 				float start = Time.time;
-				s.Until(() => Session.Find("countOne") != null, what: "the scan's countdown");
+				s.Until(() => Session.Find("pauseScanButton") != null, what: "the scan");
 				Assert.InRange(Time.time - start, 5f, 5.2f);
 			}
 			Environment.SetEnvironmentVariable("SYREVEX_PLAYMODE_TESTS", "gallery");
