@@ -411,7 +411,14 @@ namespace Syrevex
       
       si.UseShellExecute = true;
       prc.StartInfo = si;
-      prc.Start();
+      try {
+        prc.Start();
+      } catch (Exception) {
+        BrowserActive = false;
+        BrowserBG.SetActive(false);
+        webviewmessage("noauth");
+        yield break;
+      }
       prc.PriorityClass = ProcessPriorityClass.Normal;
       yield return new WaitForSeconds(0.5f);
 
@@ -494,7 +501,7 @@ namespace Syrevex
 					Message="Post_Default_User_Msg";
 				}
 				FacebookPostMessageText.text = Localization.Get(Message);
-				if (String.IsNullOrEmpty(FacebookPostMessage.text))
+				if (String.IsNullOrEmpty(FacebookPostMessageText.text))
 				{
 					FacebookPostMessageText.text = "Check out the 3D scan I just created using #ScanMaker #SenseForRealSense";
 				}
@@ -689,7 +696,7 @@ namespace Syrevex
       if(data["connected"]["cubify"] != null) {
         CubifySignon.SetActive(false);
         CubifyLogout.SetActive(true);
-        CubifyUser.text = data["connected"]["sketchfab"]["username"].Value;
+        CubifyUser.text = data["connected"]["cubify"]["username"].Value;
         
       } else {
         CubifySignon.SetActive(true);

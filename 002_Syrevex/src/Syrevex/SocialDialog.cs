@@ -193,6 +193,7 @@ namespace Syrevex
 
 		public void FacebookLogout()
 		{
+			Social.Instance.OAUTHACTION = "LOGIN";
 			Social.Instance.BrowserOpen ("https://api.vendor.example/v1/sense/social.fblogout/" + Analytics.Instance.installGUID);
 		}
 
@@ -264,7 +265,7 @@ namespace Syrevex
 			}
 			Social.Instance.data["queue"]["message"] = Social.Instance.FacebookPostMessageText.value;
 			StartCoroutine (PollReply ());
-			Social.Instance.SketchFabFBFacebookMessageText.value = string.Empty;
+			Social.Instance.FacebookPostMessageText.value = string.Empty;
 			Social.Instance.SketchFabFacebookPost.SetActive (false);
 			Social.Instance.SketchFabFacebookConfirm.SetActive (true);
 		}

@@ -1204,6 +1204,7 @@ namespace UnitySense
 					fileIndex++;
 				}
 				ZipUtil.Zip(exportZipPath, modelFiles);
+				callback.SendMessage(sFunction, exportZipPath);
 			}
 		}
 
