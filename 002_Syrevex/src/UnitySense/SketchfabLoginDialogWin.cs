@@ -56,6 +56,7 @@ namespace UnitySense {
 
         private void StartSketchfab()
         {
+            Destroy(view);
             DisplayMetrics displayMetrics = DisplayMetricsFactory.GetDisplayMetrics();
 
             float adjustedDPI = displayMetrics.GetPhyscialScreenDPI();
