@@ -27,7 +27,6 @@ namespace Syrevex
 		private const int SW_MAXIMIZE = 3;
 		private const int SW_MINIMIZE = 6;
 		private const int ORIENTATION_PREFERENCE_LANDSCAPE = 1;
-		private const int LOGPIXELSX = 88;
 
 		[DllImport("user32.dll")]
 		private static extern IntPtr GetActiveWindow();
@@ -53,12 +52,6 @@ namespace Syrevex
 		private static extern bool ClientToScreen(IntPtr hWnd, ref POINT point);
 		[DllImport("user32.dll")]
 		private static extern bool MoveWindow(IntPtr hWnd, int x, int y, int width, int height, bool repaint);
-		[DllImport("user32.dll")]
-		private static extern IntPtr GetDC(IntPtr hWnd);
-		[DllImport("user32.dll")]
-		private static extern int ReleaseDC(IntPtr hWnd, IntPtr hdc);
-		[DllImport("gdi32.dll")]
-		private static extern int GetDeviceCaps(IntPtr hdc, int index);
 
 		public WindowUtils()
 		{
@@ -121,7 +114,7 @@ namespace Syrevex
 		{
 			int left, top;
 			GetBrowserRect(appWindow, centerX, centerY, width, height, out left, out top);
-			double scale = 96.0 / GetDPI();
+			double scale = 96.0 / DisplayMetricsFactory.GetDisplayMetrics().GetScreenDPI().x;
 			return (int)(left * scale) + " " + (int)(top * scale) + " " + (int)(width * scale) + " " + (int)(height * scale);
 		}
 
@@ -164,14 +157,6 @@ namespace Syrevex
 			ClientToScreen(appWindow, ref origin);
 			left = origin.x + client.right / 2 + centerX - width / 2;
 			top = origin.y + client.bottom / 2 - centerY - height / 2;
-		}
-
-		private int GetDPI()
-		{
-			IntPtr hdc = GetDC(IntPtr.Zero);
-			int dpi = GetDeviceCaps(hdc, LOGPIXELSX);
-			ReleaseDC(IntPtr.Zero, hdc);
-			return dpi > 0 ? dpi : 96;
 		}
 	}
 }
