@@ -48,6 +48,9 @@ namespace Syrevex.Start
 			var app = shell.GetComponent<ApplicationView>();
 			app.localizationLanguages = Localization.knownLanguages;
 			app.localizationFonts = new Font[app.localizationLanguages.Length];
+			// Japanese labels take their own font (UILocalizeFont).
+			for (int i = 0; i < app.localizationFonts.Length; i++)
+				if (app.localizationLanguages[i] == "Japanese") app.localizationFonts[i] = new Font { name = "JapaneseFont" };
 			Obj(shell, "TopToolbarPanel/TopToolBar", typeof(UIWidget));
 			Named(shell, "TopToolbarPanel");
 			var bar = Named(shell, "MessagePanel/MessageBar", typeof(UIWidget), typeof(ApplicationMsgBar));
@@ -55,6 +58,7 @@ namespace Syrevex.Start
 			var text = Obj(bar, "MessageLabel", typeof(UILabel), typeof(UILocalize));
 			bar.GetComponent<ApplicationMsgBar>().msgLabel = text.GetComponent<UILabel>();
 			bar.GetComponent<ApplicationMsgBar>().msgLocalize = text.GetComponent<UILocalize>();
+			Add(text, typeof(UILocalizeFont));
 			Hide(Named(shell, "modalWaitPanel", typeof(ModalWaitEffect)));
 
 			var scanner = Named(shell, "scanner", typeof(ScannerView));
@@ -77,9 +81,19 @@ namespace Syrevex.Start
 			Named(shell, "trackAssistIndicator/trackAssistIndicatorInactive");
 			Named(shell, "trackAssistIndicator");
 			Hide(Named(shell, "settingsMenu", typeof(SettingsMenuView))).tag = "MenuSettings";
-			Hide(Named(shell, "advancedSettingsDialog", typeof(AdvancedSettingsDialog)));
+			// The portrait toggle sits in the row that SettingsMenuView hides unless the camera is an F250 or PRIMESENSE.
+			// (Added outside `made`, so that it is not taken for the scene's single ToggleButton.)
+			var portrait = Named(shell, "settingsMenu/portraitToggleObject/displayPortraitToggle");
+			portrait.AddComponent<ToggleButton>();
+			Kit(portrait, "");
+			Named(shell, "settingsMenu/portraitToggleObject");
+			var adv = Hide(Named(shell, "advancedSettingsDialog", typeof(AdvancedSettingsDialog))).GetComponent<AdvancedSettingsDialog>();
+			EventDelegate.Set(Named(adv.gameObject, "resolutionSlider", typeof(UISlider)).GetComponent<UISlider>().onChange, adv.OnChangeResolution);
+			EventDelegate.Set(Named(adv.gameObject, "objectSizeSlider", typeof(UISlider)).GetComponent<UISlider>().onChange, adv.OnChangeScanVolume);
+			EventDelegate.Set(Named(adv.gameObject, "countDownSlider", typeof(UISlider)).GetComponent<UISlider>().onChange, adv.OnChangeCountDownTime);
 			Hide(Named(shell, "helpMenu", typeof(HelpMenuView))).tag = "MenuHelp";
 			Hide(Named(shell, "aboutDialog", typeof(AboutDialogView)));
+			Hide(Named(shell, "languageSelectorDialog", typeof(UIPopupList), typeof(LanguageSelection)));
 			Hide(Named(shell, "accountMenu", typeof(AccountMenuView))).tag = "AccountMenu";
 
 			// The help centre's main menu and its pages are siblings: each hides itself and shows the next.

@@ -437,7 +437,7 @@ namespace UnityEngine
 			foreach (var name in new[] { "value", "text" })
 				foreach (var c in go.components) {
 					var p = c.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-					if (p != null && p.CanWrite && p.PropertyType == typeof(string)) { p.SetValue(c, text, null); return; }
+					if (p != null && p.CanWrite && (p.PropertyType == typeof(string) || p.PropertyType == typeof(float))) { p.SetValue(c, Convert(text, p.PropertyType), null); return; }
 				}
 			Console.WriteLine("no text to type into: " + Unquote(words[1]));
 		}

@@ -25,7 +25,7 @@ namespace UnitySense
 			doNotShowAgainToggle.SetLabelText("Don't show me again");
 			doNotShowAgainToggle.SetCallbackToggleOn(  new ToggleButton.OnToggleOnEvent(OnDoNotShowAgainEnable) );
 			doNotShowAgainToggle.SetCallbackToggleOff( new ToggleButton.OnToggleOffEvent(OnDoNotShowAgainDisable) );
-			if (scanApplication.IsShowHelpCenterEnabled() == true)
+			if (scanApplication.IsShowHelpCenterEnabled() == false)
 			{
 				doNotShowAgainToggle.SetToggleOn();
 			}
@@ -44,7 +44,7 @@ namespace UnitySense
 			scanApplication = appView.GetScanApplication();
 			if ( scanApplication != null)
 			{
-				if (scanApplication.IsShowHelpCenterEnabled() == true)
+				if (scanApplication.IsShowHelpCenterEnabled() == false)
 				{
 					doNotShowAgainToggle.SetToggleOn();
 				}
@@ -59,11 +59,11 @@ namespace UnitySense
 		
 		public void OnDoNotShowAgainEnable()
 		{
-			scanApplication.ShowHelpCenterEnable();
+			scanApplication.ShowHelpCenterDisable();
 		}
 		public void OnDoNotShowAgainDisable()
 		{
-			scanApplication.ShowHelpCenterDisable();
+			scanApplication.ShowHelpCenterEnable();
 		}
 		
 		public void OnShowScanningTips()
