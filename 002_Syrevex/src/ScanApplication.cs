@@ -495,7 +495,7 @@ public class ScanApplication
             mCameraScript.depth = -1;
 		    mCameraScript.cullingMask = (1 << LayerMask.NameToLayer("Default")) 
 			    | (1 << LayerMask.NameToLayer("TransparentFX")) 
-			    | (1 << LayerMask.NameToLayer("Ignore Racast"))
+			    | (1 << LayerMask.NameToLayer("Ignore Raycast"))
 			    | (1 << LayerMask.NameToLayer("Water"));
             mCameraScript.backgroundColor = Color.white;
             mCameraScript.useOcclusionCulling = false;          
@@ -659,9 +659,9 @@ public class ScanApplication
 		float rangew = 0.7f * bigw;
 		float rangeh = 0.7f * bigh;
 		float ranged = 0.7f * bigd;
-		return areClose(b1[0], b2[0], rangew) && areClose(b1[1], b2[1], rangew) 
-			&& areClose(b1[2], b2[2], rangeh) && areClose(b1[3], b2[3], rangeh)
-			&& areClose(b1[4], b2[4], ranged) && areClose(b1[5], b2[5], ranged);
+		return areClose(b1[0], b2[0], rangew) && areClose(b1[1], b2[1], rangeh) 
+			&& areClose(b1[2], b2[2], ranged) && areClose(b1[3], b2[3], rangew)
+			&& areClose(b1[4], b2[4], rangeh) && areClose(b1[5], b2[5], ranged);
 	}
 
     public void CreateUnityMeshFromADPMesh(ADPMesh mesh)

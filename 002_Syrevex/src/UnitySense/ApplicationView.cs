@@ -892,8 +892,7 @@ namespace UnitySense
 		
 		public void OnFileSaveHandler(string fileName, int units)
 		{
-		    // Unlike SaveMesh, the name is passed on unchanged, with no folder or .obj added.
-		    scanApplication.SaveMesh(fileName, units);
+		    SaveMesh(fileName, units);
 		}
 
 		public void OnCloseApplication()

@@ -139,14 +139,14 @@ namespace UnitySense
 		}
 		
 		public void OnDeleteSelected( FileLabel selectedLabel ){
-			if(FileDeleteCallBackFunction!=null) FileDeleteCallBackFunction( mSelectedFileLabel.GetFilename());
+			if(FileDeleteCallBackFunction!=null) FileDeleteCallBackFunction( selectedLabel.GetFilename());
 		}
 		
 		public void OnEditSelected( FileLabel selectedLabel ){
 			if(FileOpenCallBackFunction!=null)
 			{
-				FileOpenCallBackFunction( mSelectedFileLabel.GetFilename());
-				string bareName = Path.GetFileNameWithoutExtension(mSelectedFileLabel.GetFilename());
+				FileOpenCallBackFunction( selectedLabel.GetFilename());
+				string bareName = Path.GetFileNameWithoutExtension(selectedLabel.GetFilename());
 				saveInputBox.value = bareName;
 			}
 			CloseViewer();	
