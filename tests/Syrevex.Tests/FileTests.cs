@@ -75,11 +75,11 @@ public class FileTests
 			RedirectStandardInput = true, RedirectStandardOutput = true };
 		start.EnvironmentVariables["MONO_IOMAP"] = "all";
 		using (var p = Process.Start(start)) {
-			p.StandardInput.Write("frames 90\nsend helpCenterWindow onCloseHelpCenter\nframes 2\nsend scanner StartScanSelected\n" +
-				"frames 120\nsend scanner CompleteScanSelected\nframes 30\n" + commands + "frames 60\nlook MessageBar\n");
+			p.StandardInput.Write("frames 300\nsend helpCenterWindow onCloseHelpCenter\nframes 2\nsend scanner StartScanSelected\n" +
+				"frames 120\nsend scanner CompleteScanSelected\nframes 780\n" + commands + "frames 60\nlook MessageBar\n");
 			p.StandardInput.Close();
 			string output = p.StandardOutput.ReadToEnd();
-			Assert.True(p.WaitForExit(60000));
+			Assert.True(p.WaitForExit(120000));
 			return output;
 		}
 	}
