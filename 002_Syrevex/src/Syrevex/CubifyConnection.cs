@@ -56,7 +56,7 @@ namespace Syrevex
 			post.AddField("password", password);
 
 			Secure.Net.WWW www = new Secure.Net.WWW(ServiceURL + "cubify.login/" + Analytics.Instance.installGUID, post);
-			while (!www.isDone && string.IsNullOrEmpty(www.error)) {
+			while (Social.Instance.continueUpload(www)) {
 				yield return new WaitForSeconds(.1f);
 			}
 
@@ -77,7 +77,7 @@ namespace Syrevex
 
 			Secure.Net.WWW www = new Secure.Net.WWW(ServiceURL + "cubify.upload/" + Analytics.Instance.installGUID, post);
 			uploadWWW = www;
-			while (!www.isDone && string.IsNullOrEmpty(www.error)) {
+			while (Social.Instance.continueUpload(www)) {
 				yield return new WaitForSeconds(.1f);
 			}
 			uploadCoroutine = null;
@@ -87,7 +87,7 @@ namespace Syrevex
 		}
 
 		private static bool Succeeded(Secure.Net.WWW www) {
-			if (!string.IsNullOrEmpty(www.error) || www.text == null) {
+			if (!Social.Instance.wwwOkay(www) || www.text == null) {
 				Debug.Log("CubifyConnection: " + www.error);
 				return false;
 			}
