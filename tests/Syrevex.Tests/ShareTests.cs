@@ -220,8 +220,9 @@ public class ShareTests
 			Assert.False(Active(s, "startShareDialog"));
 
 			// Sketchfab denies access: the login view closes.
+			int tokens = Session.Recorded("sketchfab/tokens.jsonl").Count;
 			WebViewShare(s);
-			s.Until(() => Session.Recorded("sketchfab/tokens.jsonl").Last().Contains("access_denied") && !Active(s, "sketchfabAuthDialog"), what: "the denial");
+			s.Until(() => Session.Recorded("sketchfab/tokens.jsonl").Skip(tokens).Any(l => l.Contains("access_denied")) && !Active(s, "sketchfabAuthDialog"), what: "the denial");
 			Assert.False(Active(s, "facebookUploadDialog"));
 
 			Settings(Account + " SKETCHFAB_PENDING_POLLS=50");
@@ -233,9 +234,10 @@ public class ShareTests
 			// Cancelled while Sketchfab processes the model: the polling stops.
 			WebViewShare(s);
 			s.Until(() => Active(s, "facebookUploadDialog"), what: "the upload dialog");
+			int models = Session.Recorded("sketchfab/models.jsonl").Count;
 			s.Send("type fileNameInputBox My cube");
 			s.Send("send facebookUploadDialog OnUploadModel");
-			s.Until(() => Active(s, "label_UploadPending"), what: "the upload");
+			s.Until(() => Session.Recorded("sketchfab/models.jsonl").Count > models && Active(s, "label_UploadPending"), what: "the upload");
 			s.Send("send meshEditor OnCancelUpload");
 			Assert.False(Active(s, "facebookUploadDialog"));
 			string uid = Uid(LastModel());
