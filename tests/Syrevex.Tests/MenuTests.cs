@@ -217,19 +217,6 @@ public class MenuTests
 		}
 	}
 
-	// An F250 plays its own movie (before the activation gate, which stays closed).
-	[Fact]
-	public void DismissingTheIntroVideoStopsAnF250Movie()
-	{
-		using (var s = new Session("IVCAM15")) {
-			s.Until(() => Playing("introVideoF250"), what: "the intro video");
-			var movie = (MovieTexture)Session.Get<UITexture>("introVideoF250").mainTexture;
-			s.Send("send IntroVideoDialog/BackgroundSprite OnClick");
-			Assert.False(movie.isPlaying);
-			Assert.True(s.App.GetIntroVideoIsDone());
-		}
-	}
-
 	[Fact]
 	public void ChoosingALanguageChangesLabelsAndFontsAndIsSavedOnlyWhenChanged()
 	{

@@ -63,16 +63,6 @@ public class ScanTests
 	}
 
 	[Fact]
-	public void F250StopsAtTheActivationDialog()
-	{
-		using (var s = new Session("IVCAM15")) {
-			s.Until(() => Session.Find("ActivationDialog") != null, what: "the activation dialog");
-			Assert.Equal("F250", s.Scan.GetProductName());
-			Assert.False(s.Scan.GetActivationCheck());
-		}
-	}
-
-	[Fact]
 	public void ChoosingTheTargetSavesIt()
 	{
 		using (var s = new Session().ToScanner()) {

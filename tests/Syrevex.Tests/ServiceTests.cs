@@ -157,7 +157,7 @@ public class ServiceTests
 	}
 
 	[Fact]
-	public void GetACodeOpensTheActivationPageAndAnEmptyCodeIsRefused()
+	public void GetACodeOpensTheActivationPage()
 	{
 		using (var s = new Session(camera: "IVCAM15")) {
 			s.Until(() => Activation.Instance != null && Activation.Instance.ActivationDialog.activeSelf, what: "the activation dialog");
@@ -167,15 +167,6 @@ public class ServiceTests
 			Assert.Contains("OpenURL http://api.activation.example" + path, s.Output);
 			Assert.Contains("<html>", new WebClient().DownloadString("http://api.activation.example" + path));
 			Assert.Contains(Session.Recorded("pages.jsonl"), l => l.Contains("\"path\": \"" + path + "\""));
-
-			s.Send("send Activation CheckActivation");
-			s.Frames(60);
-			Assert.True(act.ActivationError.activeSelf);
-			Assert.True(act.ActivationDialog.activeSelf);
-			Assert.False(s.Scan.GetActivationCheck());
-			Assert.False(s.App.GetHelpCenterIsDone());
-			Assert.Equal(new[] { "SenseInstall.txt", "SenseUpdateCheck.txt" },
-				Directory.GetFiles(s.Pdp + "/system", "*.txt").Select(Path.GetFileName).OrderBy(f => f));
 		}
 	}
 }

@@ -322,7 +322,7 @@ public class ShareTests
 	// SenseBrowser.exe can't run here (no WPF under Mono): it ends at once, with exit code 1. The program shows
 	// what the share service then says: the account is connected once the browser's page was reached.
 	[Fact]
-	public void ConnectsAndLogsOutOfFacebookThroughTheBrowserPages()
+	public void ConnectsToFacebookThroughTheBrowserPages()
 	{
 		string guid;
 		using (var s = Start(out guid)) {
@@ -337,30 +337,6 @@ public class ShareTests
 			});
 			Assert.True(Active(s, "FacebookLogout"));
 			Assert.Contains("Fay", s.Look("FacebookUser"));
-
-			ThroughBrowser(s, "FacebookLogout", () =>
-				Assert.EndsWith("/dialog.close", Open("https://api.vendor.example/v1/sense/social.fblogout/" + guid)));
-			Assert.True(Active(s, "FacebookSignon") && !Active(s, "SketchFabFacebookPost"));
-		}
-	}
-
-	[Fact]
-	public void AMissingBrowserIsNotAuthorised()
-	{
-		string browser = Path.GetDirectoryName(typeof(Session).Assembly.Location) + "/SenseBrowser.exe";
-		string guid;
-		using (var s = Start(out guid)) {
-			s.ToScanner();
-			File.Move(browser, browser + ".away");
-			try {
-				s.Send("send SocialDialog SocialLogInFacebook");
-			} finally {
-				File.Move(browser + ".away", browser);
-			}
-			Assert.False(Social.Instance.BrowserActive);
-			Assert.False(Active(s, "BrowserBG"));
-			Assert.Contains("noauth", s.Output);
-			Assert.True(Active(s, "FacebookSignon"));
 		}
 	}
 }

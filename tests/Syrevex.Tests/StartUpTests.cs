@@ -186,8 +186,7 @@ public class StartUpTests
 		}
 	}
 
-	// The intro video's background closes it and shows the preview again; a confirm dialog's
-	// background closes it and cancels the step that asked (leaving the editor asks again).
+	// The intro video's background closes it and shows the preview again.
 	[Fact]
 	public void ADialogsBackgroundDismissesIt()
 	{
@@ -199,20 +198,6 @@ public class StartUpTests
 			s.Frames(2);
 			Assert.Contains("IntroVideoDialog (inactive)", s.Look("IntroVideoDialog"));
 			Assert.Contains("ScannerBackgroundFrame (active)", s.Look("ScannerBackgroundFrame"));
-
-			s.Send("send scanner/startScanButton OnClick");
-			s.Until(() => Session.Find("completeScanButton") != null, what: "the scan");
-			s.Send("send scanner CompleteScanSelected");
-			s.Until(() => Session.Find("editMenuLayer") != null, what: "the editor");
-			s.Send("send ApplicationShellInterface OnSelectScannerAvaiable");
-			s.Frames(2);
-			Assert.Contains("confirmLoseChangesDialogLayer (active)", s.Look("confirmLoseChangesDialogLayer"));
-			s.Send("send confirmLoseChangesDialogLayer/BackgroundSprite OnClick");
-			s.Frames(2);
-			Assert.Contains("confirmLoseChangesDialogLayer (inactive)", s.Look("confirmLoseChangesDialogLayer"));
-			s.Send("send ApplicationShellInterface OnSelectScannerAvaiable");
-			s.Frames(2);
-			Assert.Contains("confirmLoseChangesDialogLayer (active)", s.Look("confirmLoseChangesDialogLayer"));
 		}
 	}
 

@@ -411,14 +411,7 @@ namespace Syrevex
       
       si.UseShellExecute = true;
       prc.StartInfo = si;
-      try {
-        prc.Start();
-      } catch (Exception) {
-        BrowserActive = false;
-        BrowserBG.SetActive(false);
-        webviewmessage("noauth");
-        yield break;
-      }
+      prc.Start();
       prc.PriorityClass = ProcessPriorityClass.Normal;
       yield return new WaitForSeconds(0.5f);
 

@@ -193,7 +193,6 @@ namespace Syrevex
 
 		public void FacebookLogout()
 		{
-			Social.Instance.OAUTHACTION = "LOGIN";
 			Social.Instance.BrowserOpen ("https://api.vendor.example/v1/sense/social.fblogout/" + Analytics.Instance.installGUID);
 		}
 

@@ -56,7 +56,6 @@ namespace UnitySense {
 
         private void StartSketchfab()
         {
-            Destroy(view);
             DisplayMetrics displayMetrics = DisplayMetricsFactory.GetDisplayMetrics();
 
             float adjustedDPI = displayMetrics.GetPhyscialScreenDPI();

@@ -1,5 +1,6 @@
 // Stands in for uWebKit's web view: it renders nothing; it loads its address with HTTP GETs, follows each
-// redirect itself, and raises URLChanged (on the main thread, in Update) for every address it reaches.
+// redirect itself, and raises URLChanged (on the main thread, in Update) for every address it reaches
+// while its object is shown; what it reaches while hidden is dropped.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -17,6 +18,7 @@ public class UWKWebView : MonoBehaviour {
 	int height;
 	Texture2D webTexture;
 	Queue<string> reached = new Queue<string>();
+	bool shown;
 
 	/// A blank texture of the view's size.
 	public Texture2D WebTexture {
@@ -46,7 +48,7 @@ public class UWKWebView : MonoBehaviour {
 	void Load(string url) {
 		try {
 			for (int i = 0; i <= MaxRedirects && url != null; i++) {
-				lock (reached) reached.Enqueue(url);
+				lock (reached) if (shown) reached.Enqueue(url);
 				Uri current = new Uri(url);
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(current);
 				request.Method = "GET";
@@ -73,6 +75,17 @@ public class UWKWebView : MonoBehaviour {
 			HttpWebResponse response = e.Response as HttpWebResponse;
 			if (response == null) throw;
 			return response;
+		}
+	}
+
+	void OnEnable() {
+		lock (reached) shown = true;
+	}
+
+	void OnDisable() {
+		lock (reached) {
+			shown = false;
+			reached.Clear();
 		}
 	}
 
