@@ -1,4 +1,4 @@
-// Stand-in for the scanning engine of UnityADP (ADP_Fusion_* v1, ADP_Fusion2_* v2, UnityADP_*): a plain
+// Stand-in for the scanning engine of UnityADP (ADP_Fusion2_*, UnityADP_*): a plain
 // depth camera driven by the settings ADP_CAMERA, ADP_CAMERA_SERIAL, ADP_CAMERA_OBJ and ADP_CAMERA_STATE.
 #include "adp.h"
 #include <cstdlib>
@@ -20,7 +20,7 @@ static const char16_t* keep(std::u16string& buf, const std::string& s)
 struct Device {
 	bool streaming = false, scanning = false, paused = false;
 	int record = 0, vertical = 0, autofocus = 0, voxel = 0, target = 0, objectSize = 0, portrait = 0;
-	int trackAssist = 0, brightness = 0, color = 0, faceFocus = 0, drawFocus = 0, textureMode = 0;
+	int trackAssist = 0, brightness = 0, color = 0, textureMode = 0;
 	float box[8] = {0, 0, 0, 0, 0, 0, 0, 0}, distance = 0, offset[3] = {1, 1, 1};
 	std::string working, common, recordDir;
 	bool meshDone = false;
@@ -59,50 +59,44 @@ static void frame(uint8_t* p, uint8_t grey, uint8_t alpha)
 	EXPORT double P##_GetFrameBoundsXMax() { return 1; } \
 	EXPORT double P##_GetFrameBoundsYMax() { return 1; }
 
-FRAMES(ADP_Fusion_Background, 128, 255) BOUNDS(ADP_Fusion_Background)
-FRAMES(ADP_Fusion_Ref, 0, 0) BOUNDS(ADP_Fusion_Ref)
-FRAMES(ADP_Fusion_Color, 128, 255)
 FRAMES(ADP_Fusion2_Background, 128, 255) BOUNDS(ADP_Fusion2_Background)
 FRAMES(ADP_Fusion2_Ref, 0, 0) BOUNDS(ADP_Fusion2_Ref)
-EXPORT void ADP_Fusion2_Color_GetFrameData(uint8_t* p) { frame(p, 128, 255); }
 
-// the members v1 and v2 share, one device behind both
-#define BOTH(RET, NAME, ARGS, BODY) EXPORT RET ADP_Fusion_##NAME ARGS BODY EXPORT RET ADP_Fusion2_##NAME ARGS BODY
-
-BOTH(void, Shutdown, (), { dev.streaming = dev.scanning = dev.paused = false; })
-BOTH(void, SetCommonFolder, (const char16_t* f), { dev.common = toUtf8(f); })
-BOTH(void, SetRecordFolder, (const char16_t* f), { dev.recordDir = toUtf8(f); })
-BOTH(void, SetWorkingFolder, (const char16_t* f), { dev.working = toUtf8(f); })
-BOTH(void, Tick, (), {})
-BOTH(void, RecordColorFrames, (int enable), { dev.record = enable; })
-BOTH(void, Stop, (), { dev.streaming = false; })
-BOTH(int, IsConnected, (), { return connected(); })
-BOTH(int, IsScanning, (), { return connected() && dev.scanning && !dev.paused; })
-BOTH(int, IsTracking, (), { return connected() && !state("lost"); })
-BOTH(int, StartScanning, (), { if (!nextFrame()) return 0; dev.scanning = true; dev.paused = false; return 1; })
-BOTH(void, PauseScanning, (), { if (dev.scanning) dev.paused = true; })
-BOTH(void, ResumeScanning, (), { dev.paused = false; })
-BOTH(void, CancelScanning, (), { dev.scanning = dev.paused = false; })
-BOTH(void, ResetFaceCoverage, (), {})
-BOTH(int, GetHasFocus, (), { return connected(); })
-BOTH(int, GetDriverValid, (), { return connected(); })
-BOTH(int, HasDriverVersion, (int, int, int, int, int, int, int, int), { return connected(); })
-BOTH(int, GetPortrait, (), { return dev.portrait; })
-BOTH(void, SetPortrait, (int v), { dev.portrait = v; })
-BOTH(void, SetBoxWidth, (float w, float min), { dev.box[0] = w; dev.box[1] = min; })
-BOTH(void, SetBoxHeight, (float h, float min), { dev.box[2] = h; dev.box[3] = min; })
-BOTH(void, SetBoxDepth, (float d, float min), { dev.box[4] = d; dev.box[5] = min; })
-BOTH(void, SetBoxDistance, (float d), { dev.distance = d; })
-BOTH(void, SetBoxOffsetScale, (float w, float h, float d), { dev.offset[0] = w; dev.offset[1] = h; dev.offset[2] = d; })
-BOTH(void, SetVerticalAlignment, (int v), { dev.vertical = v; })
-BOTH(void, SetAutofocus, (int v), { dev.autofocus = v; })
-BOTH(void, SetVoxelResolution, (int v), { dev.voxel = v; })
-BOTH(void, SetTimedTextureMode, (), { dev.textureMode = 0; })
-BOTH(void, SetGeomTextureMode, (), { dev.textureMode = 1; })
+EXPORT void ADP_Fusion2_Shutdown() { dev.streaming = dev.scanning = dev.paused = false; }
+EXPORT void ADP_Fusion2_SetCommonFolder(const char16_t* f) { dev.common = toUtf8(f); }
+EXPORT void ADP_Fusion2_SetRecordFolder(const char16_t* f) { dev.recordDir = toUtf8(f); }
+EXPORT void ADP_Fusion2_SetWorkingFolder(const char16_t* f) { dev.working = toUtf8(f); }
+EXPORT void ADP_Fusion2_Tick() {}
+EXPORT void ADP_Fusion2_RecordColorFrames(int enable) { dev.record = enable; }
+EXPORT void ADP_Fusion2_Stop() { dev.streaming = false; }
+EXPORT int ADP_Fusion2_IsConnected() { return connected(); }
+EXPORT int ADP_Fusion2_IsScanning() { return connected() && dev.scanning && !dev.paused; }
+EXPORT int ADP_Fusion2_IsTracking() { return connected() && !state("lost"); }
+EXPORT int ADP_Fusion2_StartScanning() { if (!nextFrame()) return 0; dev.scanning = true; dev.paused = false; return 1; }
+EXPORT void ADP_Fusion2_PauseScanning() { if (dev.scanning) dev.paused = true; }
+EXPORT void ADP_Fusion2_ResumeScanning() { dev.paused = false; }
+EXPORT void ADP_Fusion2_CancelScanning() { dev.scanning = dev.paused = false; }
+EXPORT void ADP_Fusion2_ResetFaceCoverage() {}
+EXPORT int ADP_Fusion2_GetHasFocus() { return connected(); }
+EXPORT int ADP_Fusion2_GetDriverValid() { return connected(); }
+EXPORT int ADP_Fusion2_HasDriverVersion(int, int, int, int, int, int, int, int) { return connected(); }
+EXPORT int ADP_Fusion2_GetPortrait() { return dev.portrait; }
+EXPORT void ADP_Fusion2_SetPortrait(int v) { dev.portrait = v; }
+EXPORT void ADP_Fusion2_SetBoxWidth(float w, float min) { dev.box[0] = w; dev.box[1] = min; }
+EXPORT void ADP_Fusion2_SetBoxHeight(float h, float min) { dev.box[2] = h; dev.box[3] = min; }
+EXPORT void ADP_Fusion2_SetBoxDepth(float d, float min) { dev.box[4] = d; dev.box[5] = min; }
+EXPORT void ADP_Fusion2_SetBoxDistance(float d) { dev.distance = d; }
+EXPORT void ADP_Fusion2_SetBoxOffsetScale(float w, float h, float d) { dev.offset[0] = w; dev.offset[1] = h; dev.offset[2] = d; }
+EXPORT void ADP_Fusion2_SetVerticalAlignment(int v) { dev.vertical = v; }
+EXPORT void ADP_Fusion2_SetAutofocus(int v) { dev.autofocus = v; }
+EXPORT void ADP_Fusion2_SetVoxelResolution(int v) { dev.voxel = v; }
+EXPORT void ADP_Fusion2_SetTimedTextureMode() { dev.textureMode = 0; }
+EXPORT void ADP_Fusion2_SetGeomTextureMode() { dev.textureMode = 1; }
 
 // The scan's mesh is the ADP_CAMERA_OBJ file (metres), reduced to the vertex limit; 0 without one.
 // Building it takes 750 polls of IsCompleted (25 s at 30 frames a second), as a real build takes its time.
-BOTH(uint32_t, CreateMesh_Start, (int vertexLimit, int singleTexture), {
+EXPORT uint32_t ADP_Fusion2_CreateMesh_Start(int vertexLimit, int singleTexture)
+{
 	dev.scanning = dev.paused = false;
 	auto m = std::make_shared<Mesh>();
 	dev.meshDone = true;
@@ -112,28 +106,10 @@ BOTH(uint32_t, CreateMesh_Start, (int vertexLimit, int singleTexture), {
 	if (vertexLimit > 0) decimate(*m, 0, (size_t)vertexLimit);
 	dev.mesh = addMesh(m);
 	return 1;
-})
-BOTH(uint32_t, CreateMesh_IsCompleted, (), { return dev.meshDone && ++dev.meshPolls >= 750; })
-BOTH(uint32_t, CreateMesh_Finish, (), { uint32_t h = dev.mesh; dev.mesh = 0; dev.meshDone = false; return h; })
+}
+EXPORT uint32_t ADP_Fusion2_CreateMesh_IsCompleted() { return dev.meshDone && ++dev.meshPolls >= 750; }
+EXPORT uint32_t ADP_Fusion2_CreateMesh_Finish() { uint32_t h = dev.mesh; dev.mesh = 0; dev.meshDone = false; return h; }
 
-// ---- v1 only
-static std::u16string gError1, gMode;
-EXPORT void ADP_Fusion_Initialize() {}
-EXPORT int ADP_Fusion_Start(const char16_t* type) { return initialize(type); }
-EXPORT int ADP_Fusion_IsPaused() { return connected() && dev.scanning && dev.paused; }
-EXPORT int ADP_Fusion_GetFacePoints(float*, float*, float*, float*, float*) { return 0; }
-EXPORT int ADP_Fusion_GetWorldFacePoints(float*, float*, float*, float*, float*) { return 0; }
-EXPORT int ADP_Fusion_GetFaceDirection(float*) { return 0; }
-EXPORT int ADP_Fusion_GetFaceCoverage() { return 0; }
-EXPORT float ADP_Fusion_GetFaceRegionCoverage(int) { return 0; }
-EXPORT void ADP_Fusion_EnableFaceAutoFocus(int v) { dev.faceFocus = v; }
-EXPORT int ADP_Fusion_GetFaceAutoFocus() { return dev.faceFocus; }
-EXPORT void ADP_Fusion_SetDrawFocus(int v) { dev.drawFocus = v; }
-EXPORT int ADP_Fusion_GetFocusRegion(int*, int*, int*, int*) { return 0; }
-EXPORT const char16_t* ADP_Fusion_GetError() { return keep(gError1, connected() ? "" : "no camera"); }
-EXPORT const char16_t* ADP_Fusion_GetScanningMode() { return keep(gMode, dev.scanning ? "scanning" : "preview"); }
-
-// ---- v2 only
 static std::u16string gScanner, gSerial;
 EXPORT int ADP_Fusion2_Initialize(const char16_t* type) { return initialize(type); }
 EXPORT void ADP_Fusion2_Start() { dev.streaming = connected(); }

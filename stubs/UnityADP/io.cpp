@@ -7,10 +7,8 @@
 #include <fstream>
 #include <map>
 #include <sstream>
+#include <png.h>
 #include <unordered_map>
-#ifdef HAVE_ZLIB
-#include <zlib.h>
-#endif
 
 // Units code of the callers: 1 for every normal save and load (the engine's own unit, metres),
 // 4 for the export asked on the command line (--output=, for a modelling program): read as
@@ -36,122 +34,39 @@ static std::string dirOf(const std::string& p) { size_t i = p.rfind('/'); return
 static std::string baseOf(const std::string& p) { size_t i = p.rfind('/'); return i == std::string::npos ? p : p.substr(i + 1); }
 static std::string stemOf(const std::string& p) { std::string b = baseOf(p); size_t i = b.rfind('.'); return i == std::string::npos ? b : b.substr(0, i); }
 
-// ---- PNG
-static uint32_t crc(const uint8_t* p, size_t n, uint32_t c = 0xFFFFFFFFu)
-{
-	for (size_t i = 0; i < n; i++) {
-		c ^= p[i];
-		for (int k = 0; k < 8; k++) c = c & 1 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-	}
-	return c;
-}
-static uint32_t be32(const uint8_t* p) { return (uint32_t)p[0] << 24 | p[1] << 16 | p[2] << 8 | p[3]; }
-
-// PNG, 8 or 16 bits, not interlaced, decoded with zlib; anything else (or no zlib) is white at its size.
+// ---- PNG, through libpng
+// Any PNG, as RGBA8 (16-bit samples read as sRGB, as 8-bit ones); a file that cannot be read is white, 1x1.
 static TexPtr loadTexture(const std::string& path)
 {
 	auto t = std::make_shared<Texture>();
 	t->name = baseOf(path);
-	std::ifstream f(path, std::ios::binary);
-	std::vector<uint8_t> d((std::istreambuf_iterator<char>(f)), std::istreambuf_iterator<char>());
-	std::vector<uint8_t> idat, pal, trns;
-	int depth = 0, type = 0, lace = 0;
-	if (d.size() > 8 && !std::memcmp(d.data(), "\x89PNG", 4)) {
-		for (size_t i = 8; i + 12 <= d.size();) {
-			uint32_t n = be32(&d[i]);
-			if (i + 12 + n > d.size()) break;
-			const uint8_t* c = &d[i + 8];
-			if (!std::memcmp(&d[i + 4], "IHDR", 4)) { t->w = be32(c); t->h = be32(c + 4); depth = c[8]; type = c[9]; lace = c[12]; }
-			else if (!std::memcmp(&d[i + 4], "PLTE", 4)) pal.assign(c, c + n);
-			else if (!std::memcmp(&d[i + 4], "tRNS", 4)) trns.assign(c, c + n);
-			else if (!std::memcmp(&d[i + 4], "IDAT", 4)) idat.insert(idat.end(), c, c + n);
-			i += 12 + n;
+	t->rgba.assign(4, 255);
+	png_image img;
+	std::memset(&img, 0, sizeof img);
+	img.version = PNG_IMAGE_VERSION;
+	if (png_image_begin_read_from_file(&img, path.c_str()) && img.width <= 16384 && img.height <= 16384) {
+		img.format = PNG_FORMAT_RGBA;
+		img.flags |= PNG_IMAGE_FLAG_16BIT_sRGB;
+		std::vector<uint8_t> px(PNG_IMAGE_SIZE(img));
+		if (png_image_finish_read(&img, nullptr, px.data(), 0, nullptr)) {
+			t->w = (int)img.width;
+			t->h = (int)img.height;
+			t->rgba.swap(px);
 		}
 	}
-	if (t->w <= 0 || t->h <= 0 || t->w > 16384 || t->h > 16384) t->w = t->h = 1;
-	t->rgba.assign((size_t)t->w * t->h * 4, 255);
-#ifdef HAVE_ZLIB
-	static const int chans[7] = {1, 0, 3, 1, 2, 0, 4};
-	if ((depth == 8 || (depth == 16 && type != 3)) && type <= 6 && chans[type] && !lace) {
-		int bpp = chans[type] * depth / 8;
-		size_t stride = (size_t)t->w * bpp;
-		std::vector<uint8_t> raw(t->h * (stride + 1));
-		uLongf n = raw.size();
-		if (uncompress(raw.data(), &n, idat.data(), idat.size()) != Z_OK || n != raw.size()) return t;
-		std::vector<uint8_t> prev(stride, 0), row(stride);
-		for (int y = 0; y < t->h; y++) {
-			uint8_t ft = raw[y * (stride + 1)];
-			const uint8_t* s = &raw[y * (stride + 1) + 1];
-			for (size_t x = 0; x < stride; x++) {
-				int a = x >= (size_t)bpp ? row[x - bpp] : 0, b = prev[x], c = x >= (size_t)bpp ? prev[x - bpp] : 0, p = a + b - c;
-				int pa = abs(p - a), pb = abs(p - b), pc = abs(p - c);
-				int pred = ft == 1 ? a : ft == 2 ? b : ft == 3 ? (a + b) / 2 : ft == 4 ? (pa <= pb && pa <= pc ? a : pb <= pc ? b : c) : 0;
-				row[x] = (uint8_t)(s[x] + pred);
-			}
-			for (int x = 0; x < t->w; x++) {
-				uint8_t* o = &t->rgba[((size_t)y * t->w + x) * 4];
-				const uint8_t* px = &row[(size_t)x * bpp];
-				int step = depth / 8;	// 16 bits: the high byte
-				if (type == 3) {
-					size_t i = px[0];
-					for (int k = 0; k < 3; k++) o[k] = 3 * i + k < pal.size() ? pal[3 * i + k] : 0;
-					o[3] = i < trns.size() ? trns[i] : 255;
-				}
-				else if (type == 0 || type == 4) { o[0] = o[1] = o[2] = px[0]; if (type == 4) o[3] = px[step]; }
-				else { for (int k = 0; k < 3; k++) o[k] = px[k * step]; if (type == 6) o[3] = px[3 * step]; }
-			}
-			prev = row;
-		}
-	}
-#endif
+	png_image_free(&img);
 	return t;
-}
-
-static void putChunk(std::ofstream& f, const char* type, const std::vector<uint8_t>& data)
-{
-	uint8_t n[4] = {(uint8_t)(data.size() >> 24), (uint8_t)(data.size() >> 16), (uint8_t)(data.size() >> 8), (uint8_t)data.size()};
-	f.write((const char*)n, 4);
-	f.write(type, 4);
-	f.write((const char*)data.data(), data.size());
-	uint32_t c = ~crc(data.data(), data.size(), crc((const uint8_t*)type, 4));
-	uint8_t cb[4] = {(uint8_t)(c >> 24), (uint8_t)(c >> 16), (uint8_t)(c >> 8), (uint8_t)c};
-	f.write((const char*)cb, 4);
 }
 
 static void savePng(const std::string& path, const Texture& t)
 {
-	std::vector<uint8_t> raw;
-	for (int y = 0; y < t.h; y++) {
-		raw.push_back(0);
-		raw.insert(raw.end(), &t.rgba[(size_t)y * t.w * 4], &t.rgba[(size_t)y * t.w * 4] + t.w * 4);
-	}
-	std::vector<uint8_t> z;
-#ifdef HAVE_ZLIB
-	uLongf n = compressBound(raw.size());
-	z.resize(n);
-	compress2(z.data(), &n, raw.data(), raw.size(), 6);
-	z.resize(n);
-#else
-	z = {0x78, 0x01};	// stored deflate blocks
-	uint32_t a = 1, b = 0;
-	for (uint8_t c : raw) { a = (a + c) % 65521; b = (b + a) % 65521; }
-	for (size_t i = 0; i == 0 || i < raw.size(); i += 65535) {
-		size_t n = std::min<size_t>(65535, raw.size() - i);
-		z.push_back(i + n >= raw.size());
-		uint8_t hd[4] = {(uint8_t)n, (uint8_t)(n >> 8), (uint8_t)~n, (uint8_t)(~n >> 8)};
-		z.insert(z.end(), hd, hd + 4);
-		z.insert(z.end(), raw.begin() + i, raw.begin() + i + n);
-	}
-	uint32_t ad = b << 16 | a;
-	for (int k = 3; k >= 0; k--) z.push_back((uint8_t)(ad >> (8 * k)));
-#endif
-	std::ofstream f(path, std::ios::binary);
-	f.write("\x89PNG\r\n\x1a\n", 8);
-	std::vector<uint8_t> ih = {(uint8_t)(t.w >> 24), (uint8_t)(t.w >> 16), (uint8_t)(t.w >> 8), (uint8_t)t.w,
-		(uint8_t)(t.h >> 24), (uint8_t)(t.h >> 16), (uint8_t)(t.h >> 8), (uint8_t)t.h, 8, 6, 0, 0, 0};
-	putChunk(f, "IHDR", ih);
-	putChunk(f, "IDAT", z);
-	putChunk(f, "IEND", {});
+	png_image img;
+	std::memset(&img, 0, sizeof img);
+	img.version = PNG_IMAGE_VERSION;
+	img.width = (png_uint_32)t.w;
+	img.height = (png_uint_32)t.h;
+	img.format = PNG_FORMAT_RGBA;
+	png_image_write_to_file(&img, path.c_str(), 0, t.rgba.data(), 0, nullptr);
 }
 
 // ---- OBJ in

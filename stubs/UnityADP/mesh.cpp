@@ -182,28 +182,6 @@ void decimate(Mesh& m, size_t maxTris, size_t maxVerts)
 	pack(m);
 }
 
-// Splits every triangle into four at its edge midpoints.
-static void refine(Mesh& m)
-{
-	std::unordered_map<uint64_t, uint32_t> mid;
-	auto half = [&](uint32_t a, uint32_t b) {
-		auto r = mid.emplace(edgeKey(a, b), 0);
-		if (r.second) r.first->second = addVertex(m, std::min(a, b), std::max(a, b), 0.5f);
-		return r.first->second;
-	};
-	std::vector<uint32_t> tri;
-	std::vector<int> tt;
-	for (size_t t = 0; t < m.nt(); t++) {
-		uint32_t a = m.tri[3 * t], b = m.tri[3 * t + 1], c = m.tri[3 * t + 2];
-		uint32_t ab = half(a, b), bc = half(b, c), ca = half(c, a);
-		uint32_t n[12] = {a, ab, ca, ab, b, bc, ca, bc, c, ab, bc, ca};
-		tri.insert(tri.end(), n, n + 12);
-		tt.insert(tt.end(), 4, m.ttex[t]);
-	}
-	m.tri.swap(tri);
-	m.ttex.swap(tt);
-}
-
 static void rotate(Mesh& m, const float r[9])
 {
 	for (size_t v = 0; v < m.nv(); v++) {
@@ -288,16 +266,12 @@ EXPORT void ADP_Mesh_Release(uint32_t h)
 	if (it != gMeshes.end() && --it->second.refs <= 0) gMeshes.erase(it);
 }
 
-EXPORT uint32_t ADP_Mesh_Duplicate(uint32_t h) { WITH_MESH(h, 0) return addMesh(std::make_shared<Mesh>(m)); }
-EXPORT uint32_t ADP_MeshDuplicate(uint32_t h) { return ADP_Mesh_Duplicate(h); }
-EXPORT uint32_t ADP_MeshCreate() { return addMesh(std::make_shared<Mesh>()); }
+EXPORT uint32_t ADP_MeshDuplicate(uint32_t h) { WITH_MESH(h, 0) return addMesh(std::make_shared<Mesh>(m)); }
 
 EXPORT void ADP_MeshSave(uint32_t h, const char16_t* path, int32_t units)
 {
 	WITH_MESH(h, ) saveMesh(m, toUtf8(path), unitScale(units));
 }
-
-EXPORT void ADP_SaveMesh(uint32_t h, const char16_t* path) { ADP_MeshSave(h, path, 1); }
 
 EXPORT uint32_t ADP_MeshLoad(const char16_t* path, int32_t vertexLimit, int32_t units)
 {
@@ -305,20 +279,6 @@ EXPORT uint32_t ADP_MeshLoad(const char16_t* path, int32_t vertexLimit, int32_t 
 	if (!loadObj(toUtf8(path), *m, 1 / unitScale(units))) return 0;
 	if (vertexLimit > 0) decimate(*m, 0, (size_t)vertexLimit);
 	return addMesh(m);
-}
-
-// Euler angles in degrees about the native x, y and z axes, applied in that order (x first,
-// then y, then z: R = Rz * Ry * Rx), about the origin; in place.
-EXPORT void ADP_Mesh_Rotate(uint32_t h, float* a)
-{
-	WITH_MESH(h, ) if (!a) return;
-	const double d = M_PI / 180;
-	double cx = cos(a[0] * d), sx = sin(a[0] * d), cy = cos(a[1] * d), sy = sin(a[1] * d), cz = cos(a[2] * d), sz = sin(a[2] * d);
-	float r[9] = {
-		(float)(cz * cy), (float)(cz * sy * sx - sz * cx), (float)(cz * sy * cx + sz * sx),
-		(float)(sz * cy), (float)(sz * sy * sx + cz * cx), (float)(sz * sy * cx - cz * sx),
-		(float)(-sy), (float)(cy * sx), (float)(cy * cx)};
-	rotate(m, r);
 }
 
 // v' = t + q * (s . v): scale, then rotate by the unit quaternion q = (x, y, z, w), then translate; in place.
@@ -337,14 +297,5 @@ EXPORT void ADP_Mesh_Transform(uint32_t h, float* t, float* q, float* s)
 	if (t) for (size_t v = 0; v < m.nv(); v++) for (int k = 0; k < 3; k++) m.pos[3 * v + k] += t[k];
 }
 
-// Refine, Decimate, DecimateForPrint and Pack work in place; they return the handle (0 = failed),
-// which the caller does not wrap again.
-EXPORT uint32_t ADP_MeshRefine(uint32_t h) { WITH_MESH(h, 0) refine(m); return h; }
-EXPORT uint32_t ADP_MeshDecimate(uint32_t h, int32_t numTriangles)
-{
-	WITH_MESH(h, 0) if (numTriangles <= 0) return 0;
-	decimate(m, (size_t)numTriangles, 0);
-	return h;
-}
+// DecimateForPrint works in place; it returns the handle (0 = failed), which the caller does not wrap again.
 EXPORT uint32_t ADP_MeshDecimateForPrint(uint32_t h) { WITH_MESH(h, 0) decimate(m, 100000, 0); return h; }
-EXPORT uint32_t ADP_MeshPack(uint32_t h) { WITH_MESH(h, 0) pack(m); return h; }
