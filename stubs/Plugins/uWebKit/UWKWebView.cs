@@ -1,6 +1,6 @@
 // Stands in for uWebKit's web view: it renders nothing; it loads its address with HTTP GETs, follows each
-// redirect itself, and raises URLChanged (on the main thread, in Update) for every address it reaches
-// while its object is shown; what it reaches while hidden is dropped.
+// redirect itself, and raises URLChanged (on the main thread, in Update) for every address it reaches.
+// Hiding its object drops the loads under way and what they reached.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -18,7 +18,7 @@ public class UWKWebView : MonoBehaviour {
 	int height;
 	Texture2D webTexture;
 	Queue<string> reached = new Queue<string>();
-	bool shown;
+	int hidden;
 
 	/// A blank texture of the view's size.
 	public Texture2D WebTexture {
@@ -38,17 +38,22 @@ public class UWKWebView : MonoBehaviour {
 	}
 
 	public void LoadURL(string url) {
-		Thread thread = new Thread(() => Load(url));
+		int since;
+		lock (reached) since = hidden;
+		Thread thread = new Thread(() => Load(url, since));
 		thread.IsBackground = true;
 		thread.Start();
 	}
 
 	/// GETs url; while the answer is a redirect, goes on to its Location: an absolute one as it is (fragment
 	/// included), a relative one against the current address.
-	void Load(string url) {
+	void Load(string url, int since) {
 		try {
 			for (int i = 0; i <= MaxRedirects && url != null; i++) {
-				lock (reached) if (shown) reached.Enqueue(url);
+				lock (reached) {
+					if (hidden != since) return;
+					reached.Enqueue(url);
+				}
 				Uri current = new Uri(url);
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(current);
 				request.Method = "GET";
@@ -78,13 +83,9 @@ public class UWKWebView : MonoBehaviour {
 		}
 	}
 
-	void OnEnable() {
-		lock (reached) shown = true;
-	}
-
 	void OnDisable() {
 		lock (reached) {
-			shown = false;
+			hidden++;
 			reached.Clear();
 		}
 	}
