@@ -132,11 +132,13 @@ namespace WebBrowserControlSample
                 if (zoomFactor > 0)
                 {
                     Zoom(zoomFactor);
+                    // The browser keeps its zoom across pages, so the destination is not zoomed again.
+                    zoomFactor = 0;
                 }
             }
             else if (url == this.dest_url.ToString())
             {
-                // This blocks the UI thread for half a second before the zoom keys are sent.
+                // This blocks the UI thread for half a second before any zoom keys are sent.
                 System.Threading.Thread.Sleep(500);
                 if (zoomFactor > 0)
                 {

@@ -20,8 +20,8 @@ public class DrawLines : MonoBehaviour
 			{
 				Vector3 pt1 = mainPoint.transform.position;
 				Vector3 pt2 = go.transform.position;
-				GL.Begin(GL.LINES);
 				lineMat.SetPass(0);
+				GL.Begin(GL.LINES);
 				GL.Color(new Color(lineMat.color.r, lineMat.color.g, lineMat.color.b, lineMat.color.a));
 				GL.Vertex3(pt1.x	, pt1.y, pt1.z);
 				GL.Vertex3(pt2.x, pt2.y, pt2.z);

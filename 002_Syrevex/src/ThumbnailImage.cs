@@ -35,6 +35,7 @@ public class ThumbnailImage : MonoBehaviour
             RenderTexture.active = null;
             Destroy(rt);
             byte[] bytes = screenShot.EncodeToPNG();
+            Destroy(screenShot);
             takeHiResShot = false;
             try {
                 #if !UNITY_ANDROID

@@ -264,6 +264,9 @@ public class FileTests
 			s.Send("send meshEditor OnScreenshot");
 			s.Until(() => File.Exists(G + "/shot.png"));
 			Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(G + "/shot.png").Take(4));
+			// the interface stays hidden to the end of the frame that takes the capture, then comes back
+			Assert.Null(Session.Find("TopToolbarPanel"));
+			s.Frames(1);
 			Assert.NotNull(Session.Find("TopToolbarPanel"));
 		}
 	}

@@ -49,6 +49,9 @@ public class ServiceTests
 			string guid = File.ReadAllText(s.Pdp + "/system/SenseInstall.txt");
 			Assert.Matches("^[0-9a-f-]{36}$", guid);
 			s.Until(() => Events(guid).Contains("Install:New"), what: "Install:New");
+			// the event's request completes with the service's reply
+			s.Until(() => Analytics.Instance.analytics.isDone, what: "the analytics reply");
+			Assert.Contains("200", Analytics.Instance.analytics.RequestResponse);
 			CheckFromHelpMenu(s);
 			s.Until(() => Events(guid).Contains("UpdateManager:Check"), what: "UpdateManager:Check");
 

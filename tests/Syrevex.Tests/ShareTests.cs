@@ -189,6 +189,7 @@ public class ShareTests
 			s.Until(() => Active(s, "finishShareDialog"), what: "the Facebook share");
 			string model = LastModel();
 			Assert.Contains("\"name\": \"My cube\"", model);
+			Assert.Contains("\"description\": \"My cube\"", model);
 			string shared = Session.Recorded("facebook/shares.jsonl").Last();
 			Assert.Contains("\"model_known\": true, \"shared\": true", shared);
 			Assert.Contains(Uid(model), shared);

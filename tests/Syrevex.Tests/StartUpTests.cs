@@ -16,6 +16,15 @@ public class StartUpTests
 			s.ToScanner();
 			Assert.Contains("Point the camera", s.Look("MessageBar"));
 			Assert.True(File.Exists(s.Pdp + "/system/SenseInfo.xml"));
+			// in a view wider than the camera image, the preview keeps the image's aspect: its pixels are drawn square
+			foreach (var w in new[] { "3DView", "TopToolBar", "MessageBar" }) Session.Get<UIWidget>(w).width = 3200;
+			Session.Get<UIWidget>("3DView").height = 1800;
+			Session.Find("TopToolBar").transform.localPosition = new Vector3(0, 850, 0);
+			Session.Find("MessageBar").transform.localPosition = new Vector3(0, -850, 0);
+			Session.Get<Syrevex.ScanRenderer2>("ScannerBackgroundFrame").ForceScanImageRectUpdate();
+			s.Frames(2);
+			Vector3 preview = Session.Find("ScannerBackgroundFrame").transform.localScale;
+			Assert.InRange(Math.Abs(preview.x / preview.y), 0.99, 1.01);
 		}
 	}
 
@@ -145,7 +154,7 @@ public class StartUpTests
 		}
 	}
 
-	// 1080 pixels at 192 dpi over the 160 dpi base.
+	// 1080 pixels at 192 dpi over the 160 dpi base; a screen that reports no dpi is not scaled.
 	[Fact]
 	public void TheUIRootsHeightFollowsTheScreensDpi()
 	{
@@ -155,6 +164,12 @@ public class StartUpTests
 				s.Until(() => s.App != null);
 				s.Frames(2);
 				Assert.Equal(900, Session.Get<UIRoot>("UI Root").manualHeight);
+			}
+			Environment.SetEnvironmentVariable("UNITY_DPI", "0");
+			using (var s = new Session()) {
+				s.Until(() => s.App != null);
+				s.Frames(2);
+				Assert.Equal(1080, Session.Get<UIRoot>("UI Root").manualHeight);
 			}
 		} finally {
 			Environment.SetEnvironmentVariable("UNITY_DPI", null);

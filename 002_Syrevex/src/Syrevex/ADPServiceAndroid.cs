@@ -141,7 +141,6 @@ namespace Syrevex
 			{
 				contentCopied = false;
 				geoFilesCopied = false;
-				CreateIniFile();
 				// Coroutines are started by name, so renaming CopyGeoComps, CopyContent,
 				// InitializeAndroid or CheckInstall breaks these calls at runtime, not at compile
 				// time.
@@ -203,6 +202,12 @@ namespace Syrevex
 				// This method is looping until content is copied, geo files are copied and ADP is initialized.
 				allRequirementsMet = contentCopied && geoFilesCopied && adpInitialized == trueValue;
 				yield return null;
+			}
+
+			// SenseInfo.xml marks the install as done, so it is written once everything is copied.
+			if(!isInstalled)
+			{
+				CreateIniFile();
 			}
 
 			// Call the calling class callback function to indicate install is complete.
@@ -359,8 +364,7 @@ namespace Syrevex
 				yield return null;
 			}
 			// Additional initialization required on Android.
-			UnityADP_Initialize(UnityEngine.Application.persistentDataPath + "/adp");
-			adpInitialized = true;
+			adpInitialized = UnityADP_Initialize(UnityEngine.Application.persistentDataPath + "/adp") != 0;
 			yield break;
 		}
 		#endregion

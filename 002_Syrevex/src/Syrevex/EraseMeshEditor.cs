@@ -247,7 +247,7 @@ namespace Syrevex
             }
             if (colEnd >= mEraseMaskWidth)
             {
-                colEnd = mEraseMaskWidth - 1;
+                colEnd = mEraseMaskWidth;
             }
 
             int brushClipRows = 0;
@@ -258,7 +258,7 @@ namespace Syrevex
             }
             if (rowEnd >= mEraseMaskHeight)
             {
-                rowEnd = mEraseMaskHeight - 1;
+                rowEnd = mEraseMaskHeight;
             }
 
             Color editColor = EditUtils.GetEditControlColor(128);
@@ -328,6 +328,7 @@ namespace Syrevex
                 (mEraseTextureMask.width != mEraseMaskWidth) ||
                 (mEraseTextureMask.height != mEraseMaskHeight))
             {
+                Destroy(mEraseTextureMask);
                 try
                 {
                     mEraseTextureMask = new Texture2D(mEraseMaskWidth, mEraseMaskHeight);
@@ -590,6 +591,7 @@ namespace Syrevex
             else if (mStartedSession)
             {
                 mADPEraseMeshHelper.CompleteSession();
+                mStartedSession = false;
                 OnEndErase();
             }
             else if (Completed != null)
@@ -603,6 +605,7 @@ namespace Syrevex
             if (mStartedSession)
             {
                 mADPEraseMeshHelper.CancelSession();
+                mStartedSession = false;
                 scanApplication.CreateUnityMeshFromADPMesh(scanApplication.GetADPMesh());
             }
 

@@ -225,7 +225,7 @@ namespace Syrevex
          }
          if (maxX >= this.mFillMaskWidth)
          {
-             maxX = this.mFillMaskWidth - 1;
+             maxX = this.mFillMaskWidth;
          }
 
          int brushMinY = 0;
@@ -236,7 +236,7 @@ namespace Syrevex
          }
          if (maxY >= this.mFillMaskHeight)
          {
-            maxY = this.mFillMaskHeight - 1;
+            maxY = this.mFillMaskHeight;
          }
 
          Color brushColor = EditUtils.GetEditControlColor(128);
@@ -301,6 +301,7 @@ namespace Syrevex
       {
          if ( null == this.mFillTextureMask || (this.mFillTextureMask.width != this.mFillMaskWidth || this.mFillTextureMask.height != this.mFillMaskHeight) )
          {
+            Destroy(this.mFillTextureMask);
             try
             {
                this.mFillTextureMask = new Texture2D(this.mFillMaskWidth, this.mFillMaskHeight);
@@ -556,6 +557,7 @@ namespace Syrevex
               if (mStartedSession)
               {
                   mADPFillMeshHelper.CompleteSession();
+                  mStartedSession = false;
                   OnEndFill();
               }
               else
@@ -569,6 +571,7 @@ namespace Syrevex
           if (mStartedSession)
           {
               this.mADPFillMeshHelper.CancelSession();
+              mStartedSession = false;
               this.scanApplication.CreateUnityMeshFromADPMesh(scanApplication.GetADPMesh());
           }
 

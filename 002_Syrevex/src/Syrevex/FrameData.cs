@@ -163,6 +163,7 @@ namespace Syrevex {
         colorTexture.Apply(false);
         
         var bytes = colorTexture.EncodeToPNG();
+        UnityEngine.Object.Destroy(colorTexture);
         if (colorData_handle.IsAllocated)
             colorData_handle.Free();
         return bytes;

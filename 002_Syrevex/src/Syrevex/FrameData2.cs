@@ -185,8 +185,8 @@ namespace Syrevex
 				if (viewAspect > viewScale) {
 					//view is relatively wider than the scan
 					//the scan height is fitted to the view height
-					scaledScanHeight = viewScale * viewHeight;
-					scaledScanWidth = scaledScanHeight / heightScale;
+					scaledScanWidth = viewScale * viewHeight;
+					scaledScanHeight = scaledScanWidth / heightScale;
 				} else {
 					//view is relatively taller than the scan
 					//the scan width matches the view width

@@ -74,9 +74,9 @@ namespace Syrevex
 			currentRotation = transform.rotation;
 			desiredRotation = transform.rotation;
 			
-			// Vector3.Angle is unsigned (0 to 180), and these values seed the orbit angles.
-			xDeg = Vector3.Angle (Vector3.right, transform.right);
-			yDeg = Vector3.Angle (Vector3.up, transform.up);
+			// The signed yaw and pitch seed the orbit angles.
+			xDeg = transform.eulerAngles.y;
+			yDeg = Mathf.DeltaAngle (0, transform.eulerAngles.x);
 
 			groupedMesh = target.GetComponent<GroupedMeshHelper>();
 		}
@@ -129,12 +129,14 @@ namespace Syrevex
 			
 			// calculate position based on the new currentDistance 
 			Vector3 centerPt;
-			// The centre comes from GroupedMeshHelper if present; otherwise target must carry a
-			// Renderer.
+			// The centre comes from GroupedMeshHelper if present, else from target's Renderer, else
+			// it is target's own position.
 			if (groupedMesh != null)
 				centerPt = groupedMesh.center;
-			else
+			else if (target.GetComponent<Renderer>() != null)
 				centerPt = target.GetComponent<Renderer>().bounds.center;
+			else
+				centerPt = target.position;
 			// The camera sits currentDistance behind the centre along its forward axis, with
 			// targetOffset subtracted from that point.
 			position = centerPt - (rotation * Vector3.forward * currentDistance + targetOffset);

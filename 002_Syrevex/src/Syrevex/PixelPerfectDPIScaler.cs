@@ -74,8 +74,7 @@ namespace Syrevex
 					int actualDPI = CalcActualDPI (dm.WidthPixels, dm.HeightPixels, inches);
 					densityDPI = (float) actualDPI / (float)(baseDPI);
 						
-					// Values outside (0, 6] fall back to Screen.dpi / baseDPI, and the result is
-					// not range-checked again.
+					// Values outside (0, 6] fall back to Screen.dpi / baseDPI.
 					if ((densityDPI <= 0) || (densityDPI > 6))
 					{
 						// In case all else fails, fall back to Unity method if things are not terribly off.
@@ -106,6 +105,11 @@ namespace Syrevex
 			{
 				// Mac, Windows, Web.
 				densityDPI = ((float)(Screen.dpi) / (float)(baseDPI));
+			}
+			// A screen that reports no DPI is not scaled.
+			if (densityDPI <= 0)
+			{
+				densityDPI = 1.0f;
 			}
 			
 			// Cache the atlas references if in the editor.
@@ -233,7 +237,7 @@ namespace Syrevex
 			{
 				UIRoot uiRoot = uiRoots[i];
 				
-				if (uiRoot.scalingStyle == UIRoot.Scaling.Constrained)
+				if (uiRoot.scalingStyle != UIRoot.Scaling.Constrained)
 				{
 					uiRoot.scalingStyle = UIRoot.Scaling.Constrained;
 				}

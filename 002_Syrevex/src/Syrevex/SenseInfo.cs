@@ -413,7 +413,7 @@ namespace Syrevex
 				{
 					case 256 : settingsInfo.resolution = 0; break;
 					case 384 : settingsInfo.resolution = 1; break;
-					case 512 : settingsInfo.resolution = 3; break;
+					case 512 : settingsInfo.resolution = 2; break;
 					case 768 : settingsInfo.resolution = 3; break;
 					default  : settingsInfo.resolution = 0; break;
 				}

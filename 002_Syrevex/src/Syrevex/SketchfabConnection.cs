@@ -56,6 +56,7 @@ namespace Syrevex
                 Stream responseStream = webResponse.GetResponseStream();
                 StreamReader loResponseStream = new StreamReader(responseStream, enc);
                 string responseText = loResponseStream.ReadToEnd();
+                webResponse.Close();
 			
 				ParseUserData(responseText);
            }
@@ -88,6 +89,7 @@ namespace Syrevex
                 Stream responseStream = webResponse.GetResponseStream();
                 StreamReader loResponseStream = new StreamReader(responseStream, enc);
                 string responseText = loResponseStream.ReadToEnd();
+                webResponse.Close();
 				
 				Debug.Log( "SketchfabConnection::GetUploadStatus responseText = " + responseText);
 				

@@ -20,6 +20,7 @@ namespace Syrevex
 		    var formData = new Dictionary<string, object>();
 			formData.Add("token", userToken);
 			formData.Add("name", modelTitle);
+			formData.Add("description", description);
 		
 			formData.Add("modelFile", new ModelUpload.FileParameter(imgBytes, nameWithExtension, "application/zip"));
 		

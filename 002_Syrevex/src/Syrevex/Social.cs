@@ -529,6 +529,7 @@ namespace Syrevex
       if (!QueuewwwOkay(www))
       {
         print("WWW make post had an error:" + www.error);
+        data["queue"]["status"] = "none";
       }
       else
       {
@@ -560,6 +561,7 @@ namespace Syrevex
       
       if(!QueuewwwOkay(www)) {
         print ("WWW make post had an error:" + www.error);
+        Call("message.bar.error");
       } else {
         print (www.text);
         if(www.text=="postings") {

@@ -159,7 +159,6 @@ namespace Syrevex
 		{
 			if (!Social.Instance.IsInternetAvailable()) { 
 				Social.Instance.NetworkDialogBox.SetActive(true);
-				return;
 			}
 
 			Social.Instance.SketchFabOnlyPrompt.SetActive (false);

@@ -59,7 +59,7 @@ namespace Syrevex
 
             bool hasAR_NOSENSOR = (autoRotationState & tagAR_STATE.AR_NOSENSOR) == tagAR_STATE.AR_NOSENSOR;
             bool hasAR_NOT_SUPPORTED = (autoRotationState & tagAR_STATE.AR_NOT_SUPPORTED) == tagAR_STATE.AR_NOT_SUPPORTED;
-            bool hasAR_ENABLED = (autoRotationState & tagAR_STATE.AR_ENABLED) == tagAR_STATE.AR_ENABLED;
+            bool hasAR_ENABLED = autoRotationState == tagAR_STATE.AR_ENABLED;
 
             if (hasAR_NOSENSOR || hasAR_NOT_SUPPORTED)
             {

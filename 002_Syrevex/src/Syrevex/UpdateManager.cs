@@ -294,8 +294,10 @@ namespace Syrevex
 			while (continueUpload (www))
 				yield return new WaitForSeconds (0.1f);
 
-			if (!wwwOkay (www))
+			if (!wwwOkay (www)) {
 				print ("WWW make post had an error:" + www.error);
+				OnCloseUpdateManagerDownloadBuild();
+			}
 			else {
 				//parse text to check if there is an upgrade
 				JSONNode N = JSON.Parse(www.text);

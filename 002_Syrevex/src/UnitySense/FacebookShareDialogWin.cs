@@ -109,6 +109,8 @@ namespace UnitySense {
 
             windowRect = new Rect(X, Y, scaledWidth, scaledHeight);
 
+            if (view != null)
+                Destroy(view);
             view = UWKWebView.AddToGameObject(gameObject, facebookLoginSite, scaledWidth, scaledHeight);
 
             Debug.Log("StartFacebookShare:: densityDPI = " + densityDPI);
@@ -230,7 +232,7 @@ namespace UnitySense {
                     }
                     else
                     {
-                        if (Input.GetMouseButtonDown(0))
+                        if (Input.GetMouseButtonUp(0))
                         {
                             facebookShareDialog.SetActive(false);
                             OnScreenKeyboard.Hide();

@@ -107,6 +107,8 @@ namespace UnitySense
 			
 			AudioSource sound = introVideoR200.GetComponent<AudioSource>();
 			sound.Stop ();
+			(introVideoF250.GetComponent<UITexture>().mainTexture as MovieTexture).Stop ();
+			introVideoF250.GetComponent<AudioSource>().Stop ();
 			
 			this.audioSystem.enabled = false;
 			

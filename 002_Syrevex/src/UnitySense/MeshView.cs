@@ -272,11 +272,11 @@ namespace UnitySense
 					{ 
 						sketchfab_Upload_Line2.isSelected = true;
 					}
-			    	if (sketchfab_Upload_Line2.isSelected)
+			    	else if (sketchfab_Upload_Line2.isSelected)
 				    { 
 						sketchfab_Upload_Line3.isSelected = true;
 				    }
-				    if (sketchfab_Upload_Line3.isSelected)
+				    else if (sketchfab_Upload_Line3.isSelected)
 			    	{ 
 				    	sketchfab_Upload_Line1.isSelected = true;
 				    }
@@ -1454,6 +1454,7 @@ namespace UnitySense
                 }
                 else
                 {
+                    retry++;
                     label_UploadFailed.SetActive(true);
                 }
                 
@@ -1580,6 +1581,8 @@ namespace UnitySense
             if(!string.IsNullOrEmpty(selectedFilename))
             {
                 Application.CaptureScreenshot(selectedFilename);
+                // The capture is taken at the end of a frame: show the interface only after it.
+                yield return new WaitForEndOfFrame();
                 currentMessageState = MessageStates.SNAPSHOT_SUCCESS;
 				if (msgBar != null) {
 					msgBar.SetTip(selectedFilename);

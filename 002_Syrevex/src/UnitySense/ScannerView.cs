@@ -366,6 +366,7 @@ namespace UnitySense
                     {
                         ScanHelpLostTrackingMsg.SetActive(false);
                         ScanHelpMovingTooFastMsg.SetActive(false);
+                        ScanHelpHoldStillMsg.SetActive(false);
                     }
                     break;
 

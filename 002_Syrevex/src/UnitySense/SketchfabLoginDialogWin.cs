@@ -79,6 +79,8 @@ namespace UnitySense {
 
             windowRect = new Rect(X, Y, scaledWidth, scaledHeight);
 
+            if (view != null)
+                Destroy(view);
             view = UWKWebView.AddToGameObject(gameObject, SketchfabLoginSite, scaledWidth, scaledHeight);
             view.SetZoomFactor(densityDPI);
 
@@ -242,7 +244,7 @@ namespace UnitySense {
                     }
                     else
                     {
-                        if (Input.GetMouseButtonDown(0))
+                        if (Input.GetMouseButtonUp(0))
                         {
                             SketchfabConnectDialog.SetActive(false);
                             OnScreenKeyboard.Hide();

@@ -35,6 +35,7 @@ private const string defaultNameWin10 = @"Software\Microsoft\Windows\CurrentVers
 
             //get the reference to the real key
             object commandKey = ICKey.GetValue("ProgId");
+            ICKey.Close();
 
             //pull default value which contains path to exe
             defaultKey = Registry.ClassesRoot.OpenSubKey(commandKey + @"\shell\open\command", false);

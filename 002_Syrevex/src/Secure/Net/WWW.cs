@@ -298,8 +298,7 @@ namespace Secure.Net
             for (int i=0;i<chain.ChainStatus.Length;++i)
             {
                 System.Console.Write(  "cert error: "+chain.ChainStatus[i].StatusInformation );
-                if (    chain.ChainStatus[i].Status == X509ChainStatusFlags.PartialChain
-                     || chain.ChainStatus[i].Status == X509ChainStatusFlags.RevocationStatusUnknown
+                if (    chain.ChainStatus[i].Status == X509ChainStatusFlags.RevocationStatusUnknown
                      || chain.ChainStatus[i].Status == X509ChainStatusFlags.OfflineRevocation )
                     continue;
                 result = false;

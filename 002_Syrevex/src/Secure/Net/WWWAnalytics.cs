@@ -25,6 +25,8 @@ public class WWWAnalytics
 		string analyticsURI  = "https://" + "api.analytics-host.example" + "/v1/sense/analytics.event" +analyticsParms;
 
 		client = new WebClient ();
+		client.DownloadStringCompleted += new DownloadStringCompletedEventHandler( Completed );
+		client.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler( Progress );
 		client.DownloadStringAsync(new System.Uri(analyticsURI),RequestResponse);
 	}
 
@@ -75,6 +77,8 @@ public class WWWAnalytics
             this.Cancelled = true;
             System.Console.Write("Canceled");
         }
+		else if (e.Error == null)
+			RequestResponse = ((DownloadStringCompletedEventArgs)e).Result;
 		System.Console.WriteLine(RequestResponse);
 		this.isDone = true;
 	}
