@@ -21,8 +21,6 @@ namespace WebBrowserControlSample
             InitializeComponent();
             this.webBrowser.ObjectForScripting = new ScriptableClass(this);
 
-            string cmd = System.Environment.CommandLine;
-
             string[] arr = System.Environment.GetCommandLineArgs();
             for (int i = 0; i < arr.Length; i++)
             {
