@@ -7,15 +7,13 @@ namespace  Syrevex
     {
         public static string FromNativeAnsiToString(IntPtr nativeCharPtr)
         {
-            IntPtr buffer = (IntPtr)(nativeCharPtr);
-            string value = Marshal.PtrToStringAnsi(buffer);
+            string value = Marshal.PtrToStringAnsi(nativeCharPtr);
             return value;
         }
 
         public static string FromNativeUnicodeToString(IntPtr nativeWCharPtr)
         {
-            IntPtr buffer = (IntPtr)(nativeWCharPtr);
-            string value = Marshal.PtrToStringUni(buffer);
+            string value = Marshal.PtrToStringUni(nativeWCharPtr);
             return value;
         }
     }

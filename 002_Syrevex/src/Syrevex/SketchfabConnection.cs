@@ -127,7 +127,7 @@ namespace Syrevex
 			    Debug.Log("Cert Check" + false );
 			    return false;
 			  }
-			  Boolean retVal2 = true;
+			  Boolean chainValid = true;
 			  for (int i = 0; i < chain.ChainStatus.Length; i++) {
 			    Console.Write("cert error: " + chain.ChainStatus[i].StatusInformation);
 			 
@@ -138,11 +138,11 @@ namespace Syrevex
 			      continue;
 			    } else {
 			      //do cert check
-			      retVal2 = false;
+			      chainValid = false;
 			    }
 			  }
-				Debug.Log("Cert Check" + retVal2 );
-			  return retVal2;
+				Debug.Log("Cert Check" + chainValid );
+			  return chainValid;
 		  }
 		
 	};

@@ -11,8 +11,8 @@ namespace Syrevex
 		public string Upload( string userToken, string modelTitle, string filePath, string description ) {
 
 			FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read); 
-			byte[] imgBytes = new byte[fileStream.Length]; 
-			fileStream.Read(imgBytes, 0, imgBytes.Length); 
+			byte[] fileBytes = new byte[fileStream.Length]; 
+			fileStream.Read(fileBytes, 0, fileBytes.Length); 
 			fileStream.Close(); 
 
 		  	string nameWithExtension = Path.GetFileNameWithoutExtension(filePath) + ".zip";
@@ -22,7 +22,7 @@ namespace Syrevex
 			formData.Add("name", modelTitle);
 			formData.Add("description", description);
 		
-			formData.Add("modelFile", new ModelUpload.FileParameter(imgBytes, nameWithExtension, "application/zip"));
+			formData.Add("modelFile", new ModelUpload.FileParameter(fileBytes, nameWithExtension, "application/zip"));
 		
 		  HttpWebResponse webResponse = ModelUpload.MultipartFormDataPost("https://api.sketchfab.com/v2/models", "Someone", formData);
 		

@@ -51,7 +51,7 @@ namespace Secure.Net
                 state.Post    = data;
                 
 
-                IAsyncResult r = (IAsyncResult)request.BeginGetRequestStream(new AsyncCallback(RequestCallback), state);  
+                request.BeginGetRequestStream(new AsyncCallback(RequestCallback), state);  
 
             }
             catch( System.Exception e )
@@ -76,7 +76,7 @@ namespace Secure.Net
                 RequestState state = new RequestState();
                 state.Request       = request;
 
-                IAsyncResult r = (IAsyncResult)request.BeginGetResponse(new AsyncCallback(ResponseCallback), state);  
+                request.BeginGetResponse(new AsyncCallback(ResponseCallback), state);  
             }
             catch( System.Exception e )
             {
@@ -106,7 +106,7 @@ namespace Secure.Net
                 state.Request       = request;
                 state.Post          = postData;
 
-                IAsyncResult r = (IAsyncResult)request.BeginGetRequestStream(new AsyncCallback(RequestCallback), state);  
+                request.BeginGetRequestStream(new AsyncCallback(RequestCallback), state);  
             }
             catch( System.Exception e )
             {
@@ -210,7 +210,7 @@ namespace Secure.Net
                 if ( read > 0 )
                 {
                     char[] charBuffer = new char[BUFFER_SIZE];
-                    int bytes = state.StreamDecode.GetChars(state.BufferRead,0,read,charBuffer,0);
+                    int charCount = state.StreamDecode.GetChars(state.BufferRead,0,read,charBuffer,0);
                     bytesDownloaded += read;
 
                     if ( size == -1 )
@@ -226,7 +226,7 @@ namespace Secure.Net
                             )
                             progress = (float)bytesDownloaded/(float)size;
                             
-                    state.RequestData.Append(charBuffer,0,bytes);
+                    state.RequestData.Append(charBuffer,0,charCount);
                     if (progress < 1.0f || size == -1)
                         responseStream.BeginRead(state.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), state);
                     else
@@ -263,13 +263,13 @@ namespace Secure.Net
             WebRequest  request = state.Request;
             try
             {
-                WebResponse response = (WebResponse)request.EndGetResponse(result);
+                WebResponse response = request.EndGetResponse(result);
                 size = response.ContentLength;
                 Stream responseStream = response.GetResponseStream();
 
                 state.ResponseStream = responseStream;
 
-                IAsyncResult asynchronousInputRead = (IAsyncResult)responseStream.BeginRead(state.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), state);
+                responseStream.BeginRead(state.BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), state);
 
             }
             catch( System.Exception e )

@@ -103,7 +103,7 @@ namespace Secure.Net
 
 		private void WriteFile(System.IO.Stream stream, File file)
 		{
-			var str = string.Format("\r\n--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; filename=\"{2}\"\r\nContent-Type: {3}\r\n\r\n", new object[]
+			var header = string.Format("\r\n--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; filename=\"{2}\"\r\nContent-Type: {3}\r\n\r\n", new object[]
 				{
 					this.Boundary, 
 					file.Key, 
@@ -111,7 +111,7 @@ namespace Secure.Net
 					file.MimeType ?? "application/octet-stream"
 				});
 
-			stream.Write(Encoding.UTF8.GetBytes(str), 0, Encoding.UTF8.GetByteCount(str));
+			stream.Write(Encoding.UTF8.GetBytes(header), 0, Encoding.UTF8.GetByteCount(header));
 			stream.Write(file.Contents, 0, file.Contents.Length);
 		}
 
@@ -130,8 +130,8 @@ namespace Secure.Net
 						WriteField(stream,p as Field);
 					}
 				}
-				var str2 = "\r\n--" + this.Boundary + "--\r\n";
-				stream.Write(Encoding.UTF8.GetBytes(str2), 0, Encoding.UTF8.GetByteCount(str2));
+				var trailer = "\r\n--" + this.Boundary + "--\r\n";
+				stream.Write(Encoding.UTF8.GetBytes(trailer), 0, Encoding.UTF8.GetByteCount(trailer));
 				
 				final = new byte[stream.Length];
 				stream.Flush();
@@ -139,8 +139,7 @@ namespace Secure.Net
 				stream.Read (final, 0, final.Length);
 				stream.Close (); 
 
-			} catch(Exception e){
-				string blah=e.Message;
+			} catch(Exception){
 			}
 			return final;
 		}
