@@ -121,9 +121,7 @@ namespace Syrevex
             GCHandle projectionHandle = GCHandle.Alloc(projectionData, GCHandleType.Pinned);
             GCHandle transformHandle = GCHandle.Alloc(transformData, GCHandleType.Pinned);
 
-            int WidthTimesHeight = screenWidth * screenHeight;
-
-            byte[] maskData = new byte[WidthTimesHeight];
+            byte[] maskData = new byte[screenWidth * screenHeight];
             int index = 0;
             for (int y = 0; y < screenHeight; ++y)
             {
@@ -206,9 +204,7 @@ namespace Syrevex
             GCHandle projectionHandle = GCHandle.Alloc(projectionData, GCHandleType.Pinned);
             GCHandle transformHandle = GCHandle.Alloc(transformData, GCHandleType.Pinned);
 
-            int WidthTimesHeight = screenWidth * screenHeight;
-
-            byte[] maskData = new byte[WidthTimesHeight];
+            byte[] maskData = new byte[screenWidth * screenHeight];
             int index = 0;
             for (int y = 0; y < screenHeight; ++y)
             {

@@ -350,10 +350,10 @@ namespace Syrevex
 
         private void drawLine(int x1, int y1, int x2, int y2)
         {
-            int dxAbs = x1 - x2;
-            int dx = 0 > dxAbs ? (-dxAbs) : (dxAbs);
-            int dyAbs = y1 - y2;
-            int dy = 0 > dyAbs ? (-dyAbs) : (dyAbs);
+            int signedDx = x1 - x2;
+            int dx = 0 > signedDx ? (-signedDx) : (signedDx);
+            int signedDy = y1 - y2;
+            int dy = 0 > signedDy ? (-signedDy) : (signedDy);
 
             if (dx > dy)
             {

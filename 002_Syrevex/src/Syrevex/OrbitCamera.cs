@@ -117,9 +117,9 @@ namespace Syrevex
 			maxBounds = UnitySpaceFromADPSpace(maxPoint);
 
 	        float refAmt = GetMaxRange();
-			float dstnce = zoomTouchFingerDistThreshold * refAmt;
-			distanceMin = panTouchTravelDistThreshold * dstnce;
-			distanceMax = zoomTouchFingerDistThreshold * dstnce;
+			float baseDistance = zoomTouchFingerDistThreshold * refAmt;
+			distanceMin = panTouchTravelDistThreshold * baseDistance;
+			distanceMax = zoomTouchFingerDistThreshold * baseDistance;
 
 			Camera cam = GetComponent<Camera>();
 			cam.nearClipPlane = -2 * distanceMax;
@@ -248,8 +248,8 @@ namespace Syrevex
 #region Check for mode changes
 		bool HasTouchZoomInput()
 		{
-			float dist = (currentTouchFingerDistSqr > startTouchFingerDistSqr) ? (currentTouchFingerDistSqr / startTouchFingerDistSqr) : (startTouchFingerDistSqr / currentTouchFingerDistSqr);
-			if(dist > zoomTouchFingerDistThreshold)
+			float distSqrRatio = (currentTouchFingerDistSqr > startTouchFingerDistSqr) ? (currentTouchFingerDistSqr / startTouchFingerDistSqr) : (startTouchFingerDistSqr / currentTouchFingerDistSqr);
+			if(distSqrRatio > zoomTouchFingerDistThreshold)
 			{
 				return true;
 			}

@@ -7,13 +7,13 @@ namespace Syrevex
    {
       private ScanApplication scanApplication = null;
       private ADPSurface mADPSurfaceHelper = null;
-      private bool mSurface = false;
+      private bool mSurfacing = false;
 
       public event EventHandler Completed;
 
       public bool IsActive
       {
-         get { return this.mSurface; }
+         get { return this.mSurfacing; }
       }
 
       public bool UsesApplyButton
@@ -40,7 +40,7 @@ namespace Syrevex
       {
          if( this.mADPSurfaceHelper.IsCompleted() )
          {
-            this.mSurface = false;
+            this.mSurfacing = false;
 
             ADPMesh adpMesh = this.mADPSurfaceHelper.Finish();
             if ( adpMesh != null )
@@ -55,7 +55,7 @@ namespace Syrevex
 
       private void Update()
       {
-         if ( this.mSurface )
+         if ( this.mSurfacing )
          {
             UpdateSurface();
          }
@@ -65,7 +65,7 @@ namespace Syrevex
       {
          this.mADPSurfaceHelper.Start(this.scanApplication.GetADPMesh());
 
-         this.mSurface = true;
+         this.mSurfacing = true;
       }
 
       public virtual void OnEndSurface()

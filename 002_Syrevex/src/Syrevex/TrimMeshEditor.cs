@@ -297,7 +297,7 @@ namespace Syrevex
 
          Vector3 worldMin = this.scanMeshObj.transform.TransformPoint(adpMin);
          Vector3 worldMax = this.scanMeshObj.transform.TransformPoint(adpMax);
-         Camera unityCam = (Camera) this.cameraObj.GetComponent<Camera>();
+         Camera unityCam = this.cameraObj.GetComponent<Camera>();
          Vector3 worldCenter = (worldMin + worldMax) * 0.5f;
          Vector3 screenCenter = unityCam.WorldToScreenPoint(worldCenter);
          float screenZ = screenCenter.z;

@@ -19,9 +19,9 @@ namespace Syrevex
 			GL.wireframe = false;
 		}
 	
-		public void  SetWireframeRendering(bool flag)
+		public void  SetWireframeRendering(bool useWireframe)
 		{
-			useWireframeRendering = flag;
+			useWireframeRendering = useWireframe;
 		}
 	}
 }

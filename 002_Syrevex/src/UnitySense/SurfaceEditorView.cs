@@ -13,10 +13,10 @@ namespace UnitySense
         {
             // Get the reference to the message bar for displaying
             // user information.
-            UnityEngine.GameObject waitPanel = UnityEngine.GameObject.Find("MessageBar");
-            if( waitPanel != null )
+            UnityEngine.GameObject messageBarObj = UnityEngine.GameObject.Find("MessageBar");
+            if( messageBarObj != null )
             {
-                msgBar = waitPanel.GetComponent<ApplicationMsgBar>();
+                msgBar = messageBarObj.GetComponent<ApplicationMsgBar>();
                 if( msgBar != null )
                 {
                     // Do nothing yet.
