@@ -113,28 +113,28 @@ namespace Syrevex
 			}
 
 			//Select Settings node from XML file
-			XmlNode node2 = xmlDoc.SelectSingleNode("/SenseConfiguration/Settings");
+			XmlNode settingsNode = xmlDoc.SelectSingleNode("/SenseConfiguration/Settings");
 
 			//Store the scanning setup configuration if it exists
-			if (node2 != null)
+			if (settingsNode != null)
 			{
 				//Store the resolution into local variable.
-				string resolution = node2.SelectSingleNode("Resolution").InnerText;
+				string resolution = settingsNode.SelectSingleNode("Resolution").InnerText;
 				settingsInfo.resolution = System.Convert.ToInt16(resolution);				
 				RemapResolution();		//remap resolution for 3.8.0 UI to the list of 1.x UI options to preserve user settings
 
-				string tRing = node2.SelectSingleNode("TargetRing").InnerText;
+				string tRing = settingsNode.SelectSingleNode("TargetRing").InnerText;
 				settingsInfo.targetRing = (tRing == "Show")? true : false;
 
-				string oRecog = node2.SelectSingleNode("ObjectRecognition").InnerText;
+				string oRecog = settingsNode.SelectSingleNode("ObjectRecognition").InnerText;
 				settingsInfo.objectRecognition = (oRecog == "Show")? true : false;
 
-				string dStyle = node2.SelectSingleNode("DisplayStyle").InnerText;
+				string dStyle = settingsNode.SelectSingleNode("DisplayStyle").InnerText;
 				settingsInfo.displayStyle = System.Convert.ToInt16(dStyle);
 				
-				if(node2.SelectSingleNode("DisplayTextures") != null)
+				if(settingsNode.SelectSingleNode("DisplayTextures") != null)
 				{
-					string dTextures = node2.SelectSingleNode("DisplayTextures").InnerText;
+					string dTextures = settingsNode.SelectSingleNode("DisplayTextures").InnerText;
 					settingsInfo.displayTextures = (dTextures == "No")? false : true;
 				}
 				else
@@ -142,9 +142,9 @@ namespace Syrevex
 					settingsInfo.displayTextures = true;
 				}
 
-				if(node2.SelectSingleNode("TrackAssist") != null)
+				if(settingsNode.SelectSingleNode("TrackAssist") != null)
 				{
-					string tAssist = node2.SelectSingleNode("TrackAssist").InnerText;
+					string tAssist = settingsNode.SelectSingleNode("TrackAssist").InnerText;
 					settingsInfo.trackAssist = (tAssist == "Yes")? true : false;
 				}
 				else
@@ -152,9 +152,9 @@ namespace Syrevex
 					settingsInfo.trackAssist = false;
 				}
 				
-				if(node2.SelectSingleNode("BrightnessCorrection") != null)
+				if(settingsNode.SelectSingleNode("BrightnessCorrection") != null)
 				{
-					string bCorrection = node2.SelectSingleNode("BrightnessCorrection").InnerText;
+					string bCorrection = settingsNode.SelectSingleNode("BrightnessCorrection").InnerText;
 					settingsInfo.brightnessCorrection = (bCorrection == "Yes")? true : false;
 				}
 				else
@@ -162,9 +162,9 @@ namespace Syrevex
 					settingsInfo.brightnessCorrection = true;
 				}
 
-				if(node2.SelectSingleNode("ColorScanFill") != null)
+				if(settingsNode.SelectSingleNode("ColorScanFill") != null)
 				{
-					string cScanFill = node2.SelectSingleNode("ColorScanFill").InnerText;
+					string cScanFill = settingsNode.SelectSingleNode("ColorScanFill").InnerText;
 					settingsInfo.colorScanFill = (cScanFill == "Yes")? true : false;
 				}
 				else
@@ -172,27 +172,27 @@ namespace Syrevex
 					settingsInfo.colorScanFill = false;
 				}
 				
-				if(node2.SelectSingleNode("Target") != null)
+				if(settingsNode.SelectSingleNode("Target") != null)
 				{
-					string targetLimit = node2.SelectSingleNode("Target").InnerText;
+					string targetLimit = settingsNode.SelectSingleNode("Target").InnerText;
 					settingsInfo.target = System.Convert.ToInt16(targetLimit);
 				}
 				
-				if(node2.SelectSingleNode("ObjectSize") != null)
+				if(settingsNode.SelectSingleNode("ObjectSize") != null)
 				{
-					string objectSize = node2.SelectSingleNode("ObjectSize").InnerText;
+					string objectSize = settingsNode.SelectSingleNode("ObjectSize").InnerText;
 					settingsInfo.objectSize = System.Convert.ToInt16(objectSize);
 				}
 
-				if(node2.SelectSingleNode("PromptForImageCapture") != null)
+				if(settingsNode.SelectSingleNode("PromptForImageCapture") != null)
 				{
-					string imageCapture = node2.SelectSingleNode("PromptForImageCapture").InnerText;
+					string imageCapture = settingsNode.SelectSingleNode("PromptForImageCapture").InnerText;
 					settingsInfo.promptForImageCapture = (imageCapture == "Yes")? true : false;
 				}
 
-				if(node2.SelectSingleNode("PortraitScannerOrientationF200") != null)
+				if(settingsNode.SelectSingleNode("PortraitScannerOrientationF200") != null)
 				{
-					string dPortraitF200 = node2.SelectSingleNode("PortraitScannerOrientationF200").InnerText;
+					string dPortraitF200 = settingsNode.SelectSingleNode("PortraitScannerOrientationF200").InnerText;
 					settingsInfo.portraitF200 = (dPortraitF200 == "Yes")? true : false;
 				}
 				else
@@ -200,9 +200,9 @@ namespace Syrevex
 					settingsInfo.portraitF200 = false;
 				}
 
-				if(node2.SelectSingleNode("ShowCountdownTimerF200") != null)
+				if(settingsNode.SelectSingleNode("ShowCountdownTimerF200") != null)
 				{
-					string cTimerF200 = node2.SelectSingleNode("ShowCountdownTimerF200").InnerText;
+					string cTimerF200 = settingsNode.SelectSingleNode("ShowCountdownTimerF200").InnerText;
 					settingsInfo.showCountdownTimerF200 = (cTimerF200 == "Yes")? true : false;
 				}
 				else
@@ -210,9 +210,9 @@ namespace Syrevex
 					settingsInfo.showCountdownTimerF200 = false;
 				}
 
-				if(node2.SelectSingleNode("CountdownTimeF200") != null)
+				if(settingsNode.SelectSingleNode("CountdownTimeF200") != null)
 				{
-					string rCountDownTimeF200 = node2.SelectSingleNode("CountdownTimeF200").InnerText;
+					string rCountDownTimeF200 = settingsNode.SelectSingleNode("CountdownTimeF200").InnerText;
 					settingsInfo.countdownTimeF200 = System.Convert.ToInt16(rCountDownTimeF200);
 				}
 				else
@@ -220,9 +220,9 @@ namespace Syrevex
 					settingsInfo.countdownTimeF200 = 5;
 				}
 				
-				if(node2.SelectSingleNode("PortraitScannerOrientationR200") != null)
+				if(settingsNode.SelectSingleNode("PortraitScannerOrientationR200") != null)
 				{
-					string dPortraitR200 = node2.SelectSingleNode("PortraitScannerOrientationR200").InnerText;
+					string dPortraitR200 = settingsNode.SelectSingleNode("PortraitScannerOrientationR200").InnerText;
 					settingsInfo.portraitR200 = (dPortraitR200 == "Yes")? true : false;
 				}
 				else
@@ -230,9 +230,9 @@ namespace Syrevex
 					settingsInfo.portraitR200 = false;
 				}
 
-				if(node2.SelectSingleNode("ShowCountdownTimerR200") != null)
+				if(settingsNode.SelectSingleNode("ShowCountdownTimerR200") != null)
 				{
-					string cTimerR200 = node2.SelectSingleNode("ShowCountdownTimerR200").InnerText;
+					string cTimerR200 = settingsNode.SelectSingleNode("ShowCountdownTimerR200").InnerText;
 					settingsInfo.showCountdownTimerR200 = (cTimerR200 == "Yes")? true : false;
 				}
 				else
@@ -240,9 +240,9 @@ namespace Syrevex
 					settingsInfo.showCountdownTimerR200 = false;
 				}
 
-				if(node2.SelectSingleNode("CountdownTimeR200") != null)
+				if(settingsNode.SelectSingleNode("CountdownTimeR200") != null)
 				{
-					string rCountDownTimeR200 = node2.SelectSingleNode("CountdownTimeR200").InnerText;
+					string rCountDownTimeR200 = settingsNode.SelectSingleNode("CountdownTimeR200").InnerText;
 					settingsInfo.countdownTimeR200 = System.Convert.ToInt16(rCountDownTimeR200);
 				}
 				else
@@ -250,9 +250,9 @@ namespace Syrevex
 					settingsInfo.countdownTimeR200 = 5;
 				}
 
-				if(node2.SelectSingleNode("PortraitScannerOrientationF250") != null)
+				if(settingsNode.SelectSingleNode("PortraitScannerOrientationF250") != null)
 				{
-					string dPortraitF250 = node2.SelectSingleNode("PortraitScannerOrientationF250").InnerText;
+					string dPortraitF250 = settingsNode.SelectSingleNode("PortraitScannerOrientationF250").InnerText;
 					settingsInfo.portraitF250 = (dPortraitF250 == "Yes")? true : false;
 				}
 				else
@@ -260,9 +260,9 @@ namespace Syrevex
 					settingsInfo.portraitF250 = true;
 				}
 
-				if(node2.SelectSingleNode("ShowCountdownTimerF250") != null)
+				if(settingsNode.SelectSingleNode("ShowCountdownTimerF250") != null)
 				{
-					string cTimerF250 = node2.SelectSingleNode("ShowCountdownTimerF250").InnerText;
+					string cTimerF250 = settingsNode.SelectSingleNode("ShowCountdownTimerF250").InnerText;
 					settingsInfo.showCountdownTimerF250 = (cTimerF250 == "Yes")? true : false;
 				}
 				else
@@ -270,9 +270,9 @@ namespace Syrevex
 					settingsInfo.showCountdownTimerF250 = true;
 				}
 
-				if(node2.SelectSingleNode("CountdownTimeF250") != null)
+				if(settingsNode.SelectSingleNode("CountdownTimeF250") != null)
 				{
-					string rCountDownTimeF250 = node2.SelectSingleNode("CountdownTimeF250").InnerText;
+					string rCountDownTimeF250 = settingsNode.SelectSingleNode("CountdownTimeF250").InnerText;
 					settingsInfo.countdownTimeF250 = System.Convert.ToInt16(rCountDownTimeF250);
 				}
 				else
@@ -280,9 +280,9 @@ namespace Syrevex
 					settingsInfo.countdownTimeF250 = 5;
 				}
 
-				if(node2.SelectSingleNode("PortraitScannerOrientationPrimeSense") != null)
+				if(settingsNode.SelectSingleNode("PortraitScannerOrientationPrimeSense") != null)
 				{
-					string dPortraitPrimeSense = node2.SelectSingleNode("PortraitScannerOrientationPrimeSense").InnerText;
+					string dPortraitPrimeSense = settingsNode.SelectSingleNode("PortraitScannerOrientationPrimeSense").InnerText;
 					settingsInfo.portraitPrimeSense = (dPortraitPrimeSense == "Yes")? true : false;
 				}
 				else
@@ -290,9 +290,9 @@ namespace Syrevex
 					settingsInfo.portraitPrimeSense = true;
 				}
 
-				if(node2.SelectSingleNode("ShowCountdownTimerPrimeSense") != null)
+				if(settingsNode.SelectSingleNode("ShowCountdownTimerPrimeSense") != null)
 				{
-					string cTimerPrimeSense = node2.SelectSingleNode("ShowCountdownTimerPrimeSense").InnerText;
+					string cTimerPrimeSense = settingsNode.SelectSingleNode("ShowCountdownTimerPrimeSense").InnerText;
 					settingsInfo.showCountdownTimerPrimeSense = (cTimerPrimeSense == "Yes")? true : false;
 				}
 				else
@@ -300,9 +300,9 @@ namespace Syrevex
 					settingsInfo.showCountdownTimerPrimeSense = true;
 				}
 
-				if(node2.SelectSingleNode("CountdownTimePrimeSense") != null)
+				if(settingsNode.SelectSingleNode("CountdownTimePrimeSense") != null)
 				{
-					string rCountDownTimePrimeSense = node2.SelectSingleNode("CountdownTimePrimeSense").InnerText;
+					string rCountDownTimePrimeSense = settingsNode.SelectSingleNode("CountdownTimePrimeSense").InnerText;
 					settingsInfo.countdownTimePrimeSense = System.Convert.ToInt16(rCountDownTimePrimeSense);
 				}
 				else
@@ -310,19 +310,19 @@ namespace Syrevex
 					settingsInfo.countdownTimePrimeSense = 5;
 				}
 
-				if(node2.SelectSingleNode("ShowHelpCenter") != null)
+				if(settingsNode.SelectSingleNode("ShowHelpCenter") != null)
 				{
-					string imageCapture = node2.SelectSingleNode("ShowHelpCenter").InnerText;
-					settingsInfo.showHelpCenter = (imageCapture == "Yes")? true : false;
+					string helpCenter = settingsNode.SelectSingleNode("ShowHelpCenter").InnerText;
+					settingsInfo.showHelpCenter = (helpCenter == "Yes")? true : false;
 				}
 				else
 				{
 					settingsInfo.showHelpCenter = true;
 				}
 
-				if(node2.SelectSingleNode("UseAdvancedTracking") != null)
+				if(settingsNode.SelectSingleNode("UseAdvancedTracking") != null)
 				{
-					string tracking = node2.SelectSingleNode("UseAdvancedTracking").InnerText;
+					string tracking = settingsNode.SelectSingleNode("UseAdvancedTracking").InnerText;
 					settingsInfo.advancedTracking = (tracking == "Yes")? true : false;
 				}
 				else
@@ -330,9 +330,9 @@ namespace Syrevex
 					settingsInfo.advancedTracking = false;
 				}
 
-				if(node2.SelectSingleNode("PreviousActivation") != null)
+				if(settingsNode.SelectSingleNode("PreviousActivation") != null)
 				{
-					string activation = node2.SelectSingleNode("PreviousActivation").InnerText;
+					string activation = settingsNode.SelectSingleNode("PreviousActivation").InnerText;
 					settingsInfo.previousActivation = (activation == "Yes")? true : false;
 				}
 				else
@@ -340,9 +340,9 @@ namespace Syrevex
 					settingsInfo.previousActivation = false;
 				}
 
-				if(node2.SelectSingleNode("UserEMail") != null)
+				if(settingsNode.SelectSingleNode("UserEMail") != null)
 				{
-					string email = node2.SelectSingleNode("UserEMail").InnerText;
+					string email = settingsNode.SelectSingleNode("UserEMail").InnerText;
 					settingsInfo.user_email = email;
 				}
 				else
@@ -350,9 +350,9 @@ namespace Syrevex
 					settingsInfo.user_email = string.Empty;
 				}
 
-				if(node2.SelectSingleNode("APIToken") != null)
+				if(settingsNode.SelectSingleNode("APIToken") != null)
 				{
-					string token = node2.SelectSingleNode("APIToken").InnerText;
+					string token = settingsNode.SelectSingleNode("APIToken").InnerText;
 					settingsInfo.user_api_token = token;
 				}
 				else
@@ -360,9 +360,9 @@ namespace Syrevex
 					settingsInfo.user_api_token = string.Empty;
 				}
 
-				if(node2.SelectSingleNode("UserAPI") != null)
+				if(settingsNode.SelectSingleNode("UserAPI") != null)
 				{
-					string api = node2.SelectSingleNode("UserAPI").InnerText;
+					string api = settingsNode.SelectSingleNode("UserAPI").InnerText;
 					settingsInfo.user_api_valid = (api == "Yes")? true : false;
 				}
 				else
@@ -506,9 +506,9 @@ namespace Syrevex
 		    trackAssist.InnerText = (settingsInfo.trackAssist)? "Yes" : "No";
 		    settings.AppendChild(trackAssist);
 
-		    XmlNode speedBar = xmlDoc.CreateElement("PromptForImageCapture");
-		    speedBar.InnerText = (settingsInfo.promptForImageCapture)? "Yes" : "No";
-		    settings.AppendChild(speedBar);
+		    XmlNode imageCapture = xmlDoc.CreateElement("PromptForImageCapture");
+		    imageCapture.InnerText = (settingsInfo.promptForImageCapture)? "Yes" : "No";
+		    settings.AppendChild(imageCapture);
 		    
 		    XmlNode pSettingsF200 = xmlDoc.CreateElement("PortraitScannerOrientationF200");
 		    pSettingsF200.InnerText = (settingsInfo.portraitF200)? "Yes" : "No";

@@ -100,15 +100,15 @@ namespace Syrevex
 			}
 
 			//Select ModelInfo node from XML file
-			XmlNode node2 = xmlDoc.SelectSingleNode("/SketchfabConfiguration/ModelInfo");
+			XmlNode modelNode = xmlDoc.SelectSingleNode("/SketchfabConfiguration/ModelInfo");
 
 			//Store the model information if it exists
-			if (node2 != null)
+			if (modelNode != null)
 			{
 				//Store the ModelUploadfile into local variable.
-				if(node2.SelectSingleNode("ModelUploadfile") != null)
+				if(modelNode.SelectSingleNode("ModelUploadfile") != null)
 				{
-					modelInfo.model_Uploadfile = node2.SelectSingleNode("ModelUploadfile").InnerText;
+					modelInfo.model_Uploadfile = modelNode.SelectSingleNode("ModelUploadfile").InnerText;
 				}
 				else
 				{
@@ -116,9 +116,9 @@ namespace Syrevex
 				}
 
 				//Store the ModelName
-				if(node2.SelectSingleNode("ModelName") != null)
+				if(modelNode.SelectSingleNode("ModelName") != null)
 				{
-					modelInfo.model_Name = node2.SelectSingleNode("ModelName").InnerText;
+					modelInfo.model_Name = modelNode.SelectSingleNode("ModelName").InnerText;
 				}
 				else
 				{
@@ -126,9 +126,9 @@ namespace Syrevex
 				}
 				
 				//Store the ModelTags
-				if(node2.SelectSingleNode("ModelTags") != null)
+				if(modelNode.SelectSingleNode("ModelTags") != null)
 				{
-					modelInfo.model_Tags = node2.SelectSingleNode("ModelTags").InnerText;
+					modelInfo.model_Tags = modelNode.SelectSingleNode("ModelTags").InnerText;
 				}
 				else
 				{
@@ -136,9 +136,9 @@ namespace Syrevex
 				}
 				
 				//Store the ModelDesc
-				if(node2.SelectSingleNode("ModelDesc") != null)
+				if(modelNode.SelectSingleNode("ModelDesc") != null)
 				{
-					modelInfo.model_Description = node2.SelectSingleNode("ModelDesc").InnerText;
+					modelInfo.model_Description = modelNode.SelectSingleNode("ModelDesc").InnerText;
 				}
 				else
 				{
@@ -146,9 +146,9 @@ namespace Syrevex
 				}
 
 				//Store the ModelUID
-				if(node2.SelectSingleNode("ModelUID") != null)
+				if(modelNode.SelectSingleNode("ModelUID") != null)
 				{
-					modelInfo.model_UID = node2.SelectSingleNode("ModelUID").InnerText;
+					modelInfo.model_UID = modelNode.SelectSingleNode("ModelUID").InnerText;
 				}
 				else
 				{

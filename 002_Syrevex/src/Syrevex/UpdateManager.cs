@@ -251,13 +251,13 @@ namespace Syrevex
 			else {
 				//parse text to check if there is an upgrade
 				print (www.text);
-				JSONNode N = JSON.Parse (www.text);
+				JSONNode reply = JSON.Parse (www.text);
 				//get status code
-				if (N ["status"].Value == "200") {
+				if (reply ["status"].Value == "200") {
 					//download link
-					UpdateDownloadLink = N ["binaryPath"].Value;
+					UpdateDownloadLink = reply ["binaryPath"].Value;
 					//check for upgrade flow
-					string shouldUpgrade = N ["shouldUpgrade"].Value;
+					string shouldUpgrade = reply ["shouldUpgrade"].Value;
 					if (shouldUpgrade == "0") {
 						//nothing to do
 						scanApplication.SetUpdateManagerCheckComplete(true);
@@ -266,7 +266,7 @@ namespace Syrevex
 						HelpMenu.SetActive(false);
 						UpdateDialog.SetActive (true);
 						DialogCurrentVersionText.text = SenseVersion;
-						DialogNewVersionText.text = N ["majorVersion"].Value + "." + N ["minorVersion"].Value + "." + N ["subVersion"].Value;
+						DialogNewVersionText.text = reply ["majorVersion"].Value + "." + reply ["minorVersion"].Value + "." + reply ["subVersion"].Value;
 						UpdateManagerUpgradePrompt();
 
 					}
@@ -300,13 +300,13 @@ namespace Syrevex
 			}
 			else {
 				//parse text to check if there is an upgrade
-				JSONNode N = JSON.Parse(www.text);
+				JSONNode reply = JSON.Parse(www.text);
 				//get status code
-				if(N["status"].Value == "200") {
+				if(reply["status"].Value == "200") {
 					//download link
-					UpdateDownloadLink = N["binaryPath"].Value;
+					UpdateDownloadLink = reply["binaryPath"].Value;
 					//check for upgrade flow
-					string shouldUpgrade = N["shouldUpgrade"].Value;
+					string shouldUpgrade = reply["shouldUpgrade"].Value;
 					if(shouldUpgrade == "0")
 					{
 						//nothing to do
@@ -316,7 +316,7 @@ namespace Syrevex
 					{
 						//update is needed, display the dialog
 						DialogCurrentVersionText.text = SenseVersion;
-						DialogNewVersionText.text = N["majorVersion"].Value + "." + N["minorVersion"].Value + "." + N["subVersion"].Value;
+						DialogNewVersionText.text = reply["majorVersion"].Value + "." + reply["minorVersion"].Value + "." + reply["subVersion"].Value;
 						UpdateManagerUpgradePrompt();
 					}
 				}else{

@@ -65,8 +65,8 @@ namespace UnitySense
                         break;
                 }
 
-                int dCountdownTime = scanApplication.GetCountDownTimeDuration();
-                switch (dCountdownTime)
+                int countdownDuration = scanApplication.GetCountDownTimeDuration();
+                switch (countdownDuration)
                 {
                     case 0:
                         countDownSlider.value = 0.0f;
