@@ -34,8 +34,8 @@ namespace Syrevex
 		public string GetScreenStats ()
 		{
 			int scale = GetScale ();
-			DisplayMetrics.Point pt = wMetrics.GetScreenSizeinMillimeters ();
-			DisplayMetrics.Point pt2 = wMetrics.GetScreenDPI ();
+			DisplayMetrics.Point screenSizeMm = wMetrics.GetScreenSizeinMillimeters ();
+			DisplayMetrics.Point screenDpi = wMetrics.GetScreenDPI ();
 			double diag = wMetrics.GetPhyscialScreenDiagonal ();
 			int ppi = wMetrics.GetPhyscialScreenDPI ();
 			int phyWidth = wMetrics.GetResolutionScreenWidth ();
@@ -45,8 +45,8 @@ namespace Syrevex
 			int nativeHeight = wMetrics.GetNativeResolutionHeight ();
 			float aspect = (float)Screen.width / (float)Screen.height;
 			string sStats = "nativeWidth = " + nativeWidth + "\nnativeHeight = " + nativeHeight + "\nscaleOverride = " + overRide +
-				"\ndpiX = " + pt2.x + "\ndpiY = " + pt2.y + "\nphyWidth = " + phyWidth + "\nphyHeight = " + phyHeight +
-					"\nppi = " + ppi + "\nDiag = " + diag + "\nxSize = " + pt.x + "\nySize = " + pt.y + "\nscale = " + scale +
+				"\ndpiX = " + screenDpi.x + "\ndpiY = " + screenDpi.y + "\nphyWidth = " + phyWidth + "\nphyHeight = " + phyHeight +
+					"\nppi = " + ppi + "\nDiag = " + diag + "\nxSize = " + screenSizeMm.x + "\nySize = " + screenSizeMm.y + "\nscale = " + scale +
 					"\naspect = " + aspect + "\nwidth = " + Screen.width + "\nheight = " + Screen.height + "\nDPI = " + Screen.dpi +
 					"\nRes Width = " + Screen.currentResolution.width + "\nRes Height = " + Screen.currentResolution.height;
 

@@ -86,7 +86,7 @@ namespace Syrevex {
 				GameObject view3DObject = GameObject.Find("UserInterface/UI Root/3DView").gameObject;
 				UIWidget view3DWidget = view3DObject.GetComponent<UIWidget>();
 
-				Vector3 transform = new Vector3(0f,0f,0f);
+				Vector3 spritePosition = new Vector3(0f,0f,0f);
 				float scale = 1.0f;
 				if(view3DWidget)
 				{
@@ -103,46 +103,46 @@ namespace Syrevex {
 					float messageHeight = (messageCorners[1].y-messageCorners[0].y);
 					float messageBottom = messageCorners[1].y - 0.3f*messageHeight;
 
-			float windowRight = headerCorners[0].x;
-					float windowLeft = headerCorners[3].x;
-					float windowBottom = 1;
-					if(headerBottom < windowBottom)
-						windowBottom = headerBottom;
-					float windowTop = viewCorners[0].y;
-					if(messageBottom > windowTop)
-						windowTop = messageBottom;
-					float windowWidth = windowLeft - windowRight;
-					float windowHeight = windowBottom-windowTop;
-					windowLeft = windowRight + (float)scanFrameXMax*windowWidth;
-					windowRight += (float)scanFrameXMin*windowWidth;
-					windowBottom = windowTop + (float)scanFrameYMax*windowHeight;
-					windowTop += (float)scanFrameYMin*windowHeight;
-					windowWidth = windowLeft - windowRight;
-					windowHeight = windowBottom-windowTop;
+			float windowLeft = headerCorners[0].x;
+					float windowRight = headerCorners[3].x;
+					float windowTop = 1;
+					if(headerBottom < windowTop)
+						windowTop = headerBottom;
+					float windowBottom = viewCorners[0].y;
+					if(messageBottom > windowBottom)
+						windowBottom = messageBottom;
+					float windowWidth = windowRight - windowLeft;
+					float windowHeight = windowTop-windowBottom;
+					windowRight = windowLeft + (float)scanFrameXMax*windowWidth;
+					windowLeft += (float)scanFrameXMin*windowWidth;
+					windowTop = windowBottom + (float)scanFrameYMax*windowHeight;
+					windowBottom += (float)scanFrameYMin*windowHeight;
+					windowWidth = windowRight - windowLeft;
+					windowHeight = windowTop-windowBottom;
 					float scaleX = windowWidth/scanDataWidth;
 					float scaleY = windowHeight/scanDataHeight;
 					if(scaleX < scaleY)
 					{
 						scale = scaleX;
-						transform.x = windowRight;
+						spritePosition.x = windowLeft;
 						float heightRatio = ((float)scanDataHeight)/((float)scanDataWidth);
 						float newHeight = heightRatio*windowWidth;
-						transform.y = windowBottom - (windowHeight-newHeight)*0.5f;
+						spritePosition.y = windowTop - (windowHeight-newHeight)*0.5f;
 					}
 					else
 					{
 						scale = scaleY;
 						float widthRatio = ((float)scanDataWidth)/((float)scanDataHeight);
 						float newWidth = widthRatio*windowHeight;
-						transform.x = windowRight + (windowWidth-newWidth)*0.5f;
-						transform.y = windowBottom;
+						spritePosition.x = windowLeft + (windowWidth-newWidth)*0.5f;
+						spritePosition.y = windowTop;
 					}
-					transform.z = 1;
+					spritePosition.z = 1;
 			}
 
 				Vector3 vscale = new Vector3(scale,-scale,1);
 				spriteRenderer.transform.localScale = vscale;
-				spriteRenderer.transform.localPosition = transform;
+				spriteRenderer.transform.localPosition = spritePosition;
 		}
 
     public byte[] CaptureFrame()

@@ -37,7 +37,7 @@ namespace Syrevex
 		bool flipFrameLandscape = true;
 
 		bool forceUpdate = false;
-		int portraitFrame = 0;
+		int forceUpdateFrameCount = 0;
 
 		public FrameData2(int id, SpriteRenderer renderer) {
 			frameID = id;
@@ -104,11 +104,11 @@ namespace Syrevex
 		}
 
 		FrameData2 GetBackgroundFrame() {
-			return 0 == frameID ? this : (FrameData2)otherFrame;
+			return 0 == frameID ? this : otherFrame;
 		}
 
 		FrameData2 GetRefFrame() {
-			return 1 == frameID ? this : (FrameData2)otherFrame;
+			return 1 == frameID ? this : otherFrame;
 		}
 
 		void AdjustSprite(Rect viewRect) {
@@ -120,24 +120,24 @@ namespace Syrevex
 			}
 
 			if (forceUpdate) {
-				portraitFrame += 1;
-				if (portraitFrame > 10) {
+				forceUpdateFrameCount += 1;
+				if (forceUpdateFrameCount > 10) {
 					forceUpdate = false;
 				}
 			}
 
 			//These two numbers together can scale the transform from the view aspect ratio to any scan aspect ratio.
-			float viewScale;		//mult to scale scan aspect ratio relative to the width component
+			float widthScale;		//mult to scale scan aspect ratio relative to the width component
 			float heightScale;		//mult to scale scan aspect ratio relative to the height component
 
 			FrameData2 backgroundFrame = GetBackgroundFrame();
 
 			if (backgroundFrame.scanDataWidth > backgroundFrame.fullScanDataHeight) {
-				viewScale = (float)backgroundFrame.scanDataWidth / (float)backgroundFrame.fullScanDataHeight;
-				heightScale = viewScale;
+				widthScale = (float)backgroundFrame.scanDataWidth / (float)backgroundFrame.fullScanDataHeight;
+				heightScale = widthScale;
 			} else {
 				heightScale = (float)backgroundFrame.scanDataWidth / (float)backgroundFrame.fullScanDataHeight;
-				viewScale = Math.Max(3.0f / 4.0f, heightScale);
+				widthScale = Math.Max(3.0f / 4.0f, heightScale);
 			}
 
 			lastViewRect = viewRect;
@@ -182,16 +182,16 @@ namespace Syrevex
 				float viewAspect = viewWidth / viewHeight;
 
 				float scaledScanWidth;	float scaledScanHeight;
-				if (viewAspect > viewScale) {
+				if (viewAspect > widthScale) {
 					//view is relatively wider than the scan
 					//the scan height is fitted to the view height
-					scaledScanWidth = viewScale * viewHeight;
+					scaledScanWidth = widthScale * viewHeight;
 					scaledScanHeight = scaledScanWidth / heightScale;
 				} else {
 					//view is relatively taller than the scan
 					//the scan width matches the view width
 					scaledScanWidth = viewWidth;
-					scaledScanHeight = viewWidth / viewScale;
+					scaledScanHeight = viewWidth / widthScale;
 				}
 
 
@@ -246,7 +246,7 @@ namespace Syrevex
 				//Y is flipped to adjust for different assumption about top/botton (bottom origin instead of top)
 				if (0.0 <= scanRectYMin) {
 					//The max scan rect y coordinate should be the top edge of the texture, but it is bottom flipped
-					scanCropRect.yMax = (int)lastScanDataFullHeight;
+					scanCropRect.yMax = lastScanDataFullHeight;
 					top_coordY = scaledYMin + (float)scanRectYMin * scaledScanHeight;
 				} else {
 					//The maximum scan rect y coordinate is partially covered by the bottom scan edge
@@ -299,7 +299,7 @@ namespace Syrevex
 
 		public void ForceScanImageRectUpdate() {
 			forceUpdate = true;
-			portraitFrame = 0;
+			forceUpdateFrameCount = 0;
 		}
 
 		public bool Update(Rect viewRect) {

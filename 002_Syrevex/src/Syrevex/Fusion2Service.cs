@@ -79,7 +79,7 @@ namespace Syrevex
 
 				scannerBackgroundFrame = new GameObject("ScannerBackgroundFrame");
 				scannerBackgroundFrame.layer = LayerMask.NameToLayer("UI");
-				scanRendererBackground = scannerBackgroundFrame.AddComponent<ScanRenderer2>() as ScanRenderer2;
+				scanRendererBackground = scannerBackgroundFrame.AddComponent<ScanRenderer2>();
 				scanRendererBackground.sortLayer = "Default";
 				scanRendererBackground.sortingOrder = -1;
 				scannerBackgroundFrame.transform.localScale = frameLocalScale;
@@ -88,7 +88,7 @@ namespace Syrevex
 
 				scannerRefFrame = new GameObject("ScannerRefFrame");
 				scannerRefFrame.layer = LayerMask.NameToLayer("UI");
-				scanRendererRef = scannerRefFrame.AddComponent<ScanRenderer2>() as ScanRenderer2;
+				scanRendererRef = scannerRefFrame.AddComponent<ScanRenderer2>();
 				scanRendererRef.sortLayer = "Default";
 				scanRendererRef.sortingOrder = 0;
 				scannerRefFrame.transform.localScale = frameLocalScale;

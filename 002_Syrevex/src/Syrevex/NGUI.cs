@@ -10,13 +10,13 @@ namespace Syrevex
 		public static void SnapCameraToWidget(Camera camera3D, Camera cameraUI, UIWidget widget)
 		{
 			Vector3[] corners = widget.worldCorners;
-			Vector3 bottomLeft = cameraUI.WorldToViewportPoint(corners[1]);
-			Vector3 topRight = cameraUI.WorldToViewportPoint(corners[3]);
+			Vector3 topLeft = cameraUI.WorldToViewportPoint(corners[1]);
+			Vector3 bottomRight = cameraUI.WorldToViewportPoint(corners[3]);
 
-			float w = topRight.x - bottomLeft.x;
-			float h = bottomLeft.y - topRight.y;
+			float w = bottomRight.x - topLeft.x;
+			float h = topLeft.y - bottomRight.y;
 
-			Rect rect = new Rect(bottomLeft.x, topRight.y, w, h);
+			Rect rect = new Rect(topLeft.x, bottomRight.y, w, h);
 			camera3D.rect = rect;
 		}
 

@@ -82,21 +82,18 @@ namespace Syrevex
 					}
 					if(debugLine1 != null)
 					{
-						string x = string.Format(" actualDPI = " + actualDPI + " densityDPIScale = " + densityDPI + " AndroidScreenSize = " + inches); 
-						debugLine1.text = x;
+						debugLine1.text = string.Format(" actualDPI = " + actualDPI + " densityDPIScale = " + densityDPI + " AndroidScreenSize = " + inches);
 					}
 					if(debugLine2 != null)
 					{
 						// Integer division, so 440 / 160 gives 2.
 						int actualDPIScaleCalcualted = actualDPI / baseDPI;
 						float yScaledDensity = Screen.dpi / 160.0f;
-						string x = string.Format("actualDPIScaleCalcualted = " + actualDPIScaleCalcualted + " yScaledDensity = " + yScaledDensity); 
-						debugLine2.text = x;
+						debugLine2.text = string.Format("actualDPIScaleCalcualted = " + actualDPIScaleCalcualted + " yScaledDensity = " + yScaledDensity);
 					}
 					if(debugLine3 != null)
 					{
-						string x = string.Format("HeightPixels = " + dm.HeightPixels +  " WidthPixels = " + dm.WidthPixels + " Screen.dpi = " + Screen.dpi); 
-						debugLine3.text = x;
+						debugLine3.text = string.Format("HeightPixels = " + dm.HeightPixels +  " WidthPixels = " + dm.WidthPixels + " Screen.dpi = " + Screen.dpi);
 					}
 				}
                 
@@ -104,7 +101,7 @@ namespace Syrevex
 			else
 			{
 				// Mac, Windows, Web.
-				densityDPI = ((float)(Screen.dpi) / (float)(baseDPI));
+				densityDPI = (Screen.dpi / (float)(baseDPI));
 			}
 			// A screen that reports no DPI is not scaled.
 			if (densityDPI <= 0)
@@ -152,27 +149,26 @@ namespace Syrevex
 			
 			if(debugLine4 != null)
 			{
-				string z = string.Format("xppi = " + xppi + " yppi = " + yppi);
-				debugLine4.text = z;
+				debugLine4.text = string.Format("xppi = " + xppi + " yppi = " + yppi);
 			}
 			return (int)(xppi);
 		}
 
 		public float CalculateAndroidScreenSize(int widthPixels,  int heightPixels, float xDPI, float yDPI)
 		{/* Note In a landscape orientation the physical height is the width and the Physical width is the height*/
-			double physicalHeightInches;
-			double physicalWidthInches;
+			double physicalHeightInchesSquared;
+			double physicalWidthInchesSquared;
 			if(Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeRight)
 		{ 
-				physicalHeightInches = widthPixels / yDPI * (widthPixels / yDPI);
-				physicalWidthInches = heightPixels / xDPI * (heightPixels / xDPI);				
+				physicalHeightInchesSquared = widthPixels / yDPI * (widthPixels / yDPI);
+				physicalWidthInchesSquared = heightPixels / xDPI * (heightPixels / xDPI);				
 			}
 			else
 			{// Portrait
-				physicalHeightInches = widthPixels / xDPI * (widthPixels / xDPI);
-				physicalWidthInches = heightPixels / yDPI * (heightPixels / yDPI);				
+				physicalHeightInchesSquared = widthPixels / xDPI * (widthPixels / xDPI);
+				physicalWidthInchesSquared = heightPixels / yDPI * (heightPixels / yDPI);				
 			}
-			return (float)Math.Sqrt(physicalHeightInches + physicalWidthInches);
+			return (float)Math.Sqrt(physicalHeightInchesSquared + physicalWidthInchesSquared);
 		}
 	
 		public void OnApplicationQuit()

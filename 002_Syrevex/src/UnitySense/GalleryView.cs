@@ -153,14 +153,14 @@ namespace UnitySense
 		}		
 		
 		public void UnSelectAllLabels(){
-			FileLabel temp = null;
+			FileLabel fileLabel = null;
 			
 			if ( mFileLabels != null )
 			{			
 				for( int i = 0; i < mFileLabels.Length; ++i )
 				{
-		 			temp = (FileLabel)mFileLabels[i].GetComponent("FileLabel");
-		   			temp.UnSelect();
+		 			fileLabel = (FileLabel)mFileLabels[i].GetComponent("FileLabel");
+		   			fileLabel.UnSelect();
 				}
 			}			
 		}
@@ -275,7 +275,7 @@ namespace UnitySense
 
 			//calculate new startX
 			int excessX  = (int)panelSize.x - (deltaX*columnCount);
-			startX  = (int)(excessX/2) + (int)xMargin + (int)(panelSize.x / -2) + (int)(deltaX/2);
+			startX  = (excessX/2) + (int)xMargin + (int)(panelSize.x / -2) + (deltaX/2);
 			
 			deltaY = (int)(yMargin + itemBounds.size.y + yMargin)*-1;
 			startY = (int)(panelSize.y/2)-(int)itemBounds.extents.y-(int)yMargin;
@@ -399,7 +399,7 @@ namespace UnitySense
 
 			//calculate new startX
 			int excessX  = (int)panelSize.x - (deltaX*columnCount);
-			startX  = (int)(excessX/2) + (int)xMargin + (int)(panelSize.x / -2) + (int)(deltaX/2);
+			startX  = (excessX/2) + (int)xMargin + (int)(panelSize.x / -2) + (deltaX/2);
 			
 			deltaY = (int)(yMargin + itemBounds.size.y + yMargin)*-1;
 			startY = (int)(panelSize.y/2)-(int)itemBounds.extents.y-(int)yMargin;
