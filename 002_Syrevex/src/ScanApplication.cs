@@ -192,7 +192,7 @@ public class ScanApplication
         {
             ADPServiceWin winInstall = senseObject.GetComponent<ADPServiceWin>();
             if (winInstall)
-                return (LaunchPrintResult)winInstall.LaunchPrint(filename, options);
+                return winInstall.LaunchPrint(filename, options);
         }
         return LaunchPrintResult.Error;
     }

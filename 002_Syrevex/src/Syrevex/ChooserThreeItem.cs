@@ -8,9 +8,9 @@ namespace Syrevex
 	/// two to unselected.
 	/// </summary>
 	public class ChooserThreeItem : MonoBehaviour {
-		private ChooserThreeItem.OnOnChangeChoiceEvent OnChangeChoiceCallBackFunction;
+		private ChooserThreeItem.OnChangeChoiceEvent OnChangeChoiceCallBackFunction;
 
-		public delegate void OnOnChangeChoiceEvent(string choiceText);
+		public delegate void OnChangeChoiceEvent(string choiceText);
 
 		public GameObject choiceOneButton;
 		public UIButton choiceOneButtonScript;
@@ -47,8 +47,8 @@ namespace Syrevex
 			// ChoiceSelectedButton/ChoiceSelectedLabel.
 			chooserLabel = transform.Find ("ChooserLabel").gameObject;
 			if (chooserLabel != null) {
-				chooserLabelScript = chooserLabel.transform.GetComponent<UILabel>() as UILabel;
-				chooserLocalizeScript = chooserLabel.transform.GetComponent<UILocalize>() as UILocalize;
+				chooserLabelScript = chooserLabel.transform.GetComponent<UILabel>();
+				chooserLocalizeScript = chooserLabel.transform.GetComponent<UILocalize>();
 			}
 
 			GameObject firstChoice = transform.Find ("ChoiceOne").gameObject;
@@ -115,7 +115,7 @@ namespace Syrevex
 		/// <summary>
 		/// Only one listener is kept; a later call replaces the earlier one, and null removes it.
 		/// </summary>
-		public void SetCallbackOnChangeChoice(OnOnChangeChoiceEvent callbackFunction) {
+		public void SetCallbackOnChangeChoice(OnChangeChoiceEvent callbackFunction) {
 			OnChangeChoiceCallBackFunction = callbackFunction;
 		}
 

@@ -126,7 +126,7 @@ namespace Syrevex
 
 
                 //Move ToolBar pos;
-                ShareToolBar.GetComponent<UIWidget>().leftAnchor.Set(ShareToolBar.GetComponent<UIWidget>().leftAnchor.target, (float)1.0, (int)-736);
+                ShareToolBar.GetComponent<UIWidget>().leftAnchor.Set(ShareToolBar.GetComponent<UIWidget>().leftAnchor.target, (float)1.0, -736);
                 BellIcon.SetActive(true);
 
                 if ( ! Directory.Exists(GallaVoQueue) )
@@ -404,17 +404,17 @@ namespace Syrevex
             DirectoryInfo dir = new DirectoryInfo(GallaVoQueue);
             FileInfo[] info = dir.GetFiles("*.json");
 
-            foreach (FileInfo chk in info)
+            foreach (FileInfo jsonFile in info)
             {
                 QueueUploading = true;
 
-                string objfile = chk.FullName.Replace(".json", string.Empty) + ".obj";          
-                QueueJSON = JSON.Parse( File.ReadAllText(chk.FullName) );
+                string objfile = jsonFile.FullName.Replace(".json", string.Empty) + ".obj";          
+                QueueJSON = JSON.Parse( File.ReadAllText(jsonFile.FullName) );
                 QueueJSON["file_obj"] = objfile;
-                QueueJSON["file_json"] = chk.FullName;
+                QueueJSON["file_json"] = jsonFile.FullName;
 
 				print(objfile);
-				print(chk.FullName);
+				print(jsonFile.FullName);
 
 
 

@@ -331,8 +331,8 @@ namespace UnitySense
         private void ParseCommandLine(string [] commandArgs)
         {
             CMDLineParser parser = new CMDLineParser();
-            CMDLineParser.Option matchZinStartUp = parser.AddBoolSwitch("--once", "Tells Sense to close when the scan is completed");
-            matchZinStartUp.AddAlias("/Once");
+            CMDLineParser.Option runOnceOption = parser.AddBoolSwitch("--once", "Tells Sense to close when the scan is completed");
+            runOnceOption.AddAlias("/Once");
             CMDLineParser.Option modelFilePath = parser.AddStringParameter("--output=", "The complete file name and path to save out when completing the scan", true);
             modelFilePath.AddAlias("/Output");
  
@@ -347,7 +347,7 @@ namespace UnitySense
                 return;
             }
 
-            if (matchZinStartUp.isMatched) {
+            if (runOnceOption.isMatched) {
                 freeformRunOnce = true;
                 Debug.Log("ParseCommandLine:: Once flag is set");
             }
@@ -372,8 +372,7 @@ namespace UnitySense
         /// </summary>
         public bool IsRunningInFreeformMode()
         {
-            bool runningMode = (customApplicationState == CustomApplicationState.FREEFORM);
-            return runningMode;
+            return customApplicationState == CustomApplicationState.FREEFORM;
         }
 		
 		public bool IsFreeformRunOnceSet()
@@ -497,8 +496,7 @@ namespace UnitySense
             // Show the "lose changes" dialog
             currentState = new EditorCloseApplicationState(this, confirmLoseChangesDialogLayer, saveDialogLayer, confirmOverwriteDialogLayer);
             waitingForSaveConfirm = true;
-            IEnumerator co = SafeQuit();
-            StartCoroutine(co);
+            StartCoroutine(SafeQuit());
         }
 
         /// <summary>
@@ -885,9 +883,9 @@ namespace UnitySense
 	        string documents = DirectoryMapper.GetDocumentsFolder();
 	        string exportPath = DirectoryMapper.GetSenseDocumentExtensionPath();
 		    string dbFilePath = documents+exportPath;
-                string dbPathFor3dFileNoExt = dbFilePath +"/"+fileName+".obj";
+                string dbPathFor3dFile = dbFilePath +"/"+fileName+".obj";
 
-		    scanApplication.SaveMesh(dbPathFor3dFileNoExt, units);
+		    scanApplication.SaveMesh(dbPathFor3dFile, units);
 	    }
 		
 		public void OnFileSaveHandler(string fileName, int units)

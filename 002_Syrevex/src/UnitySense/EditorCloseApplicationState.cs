@@ -47,15 +47,14 @@ namespace UnitySense
             {
 
 
-                UnityEngine.GameObject tempData = inputField.gameObject;
-                if ( tempData != null )
+                UnityEngine.GameObject inputFieldObject = inputField.gameObject;
+                if ( inputFieldObject != null )
                 {
-                    UIInput inputFieldComponent = tempData.GetComponent<UIInput>();
+                    UIInput inputFieldComponent = inputFieldObject.GetComponent<UIInput>();
 
                     if (inputFieldComponent)
                     {
-                        string tempValue = inputFieldComponent.value;
-                        this.saveFileNamePath = tempValue.Trim();
+                        this.saveFileNamePath = inputFieldComponent.value.Trim();
 
 
 			            string currentDocumentsFolder = DirectoryMapper.GetDocumentsFolder();

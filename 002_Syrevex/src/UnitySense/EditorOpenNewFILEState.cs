@@ -45,15 +45,14 @@ namespace UnitySense
             UnityEngine.Transform inputField = this.saveFileDialog.transform.Find("Window/SaveFileInputField");
             if(inputField!=null)
             {
-                UnityEngine.GameObject tempData = inputField.gameObject;
-                if ( tempData != null )
+                UnityEngine.GameObject inputFieldObject = inputField.gameObject;
+                if ( inputFieldObject != null )
                 {
-                    UIInput inputFieldComponent = tempData.GetComponent<UIInput>();
+                    UIInput inputFieldComponent = inputFieldObject.GetComponent<UIInput>();
 
                     if (inputFieldComponent)
                     {
-                        System.String tempValue = inputFieldComponent.value;
-                        this.saveFileNamePath = tempValue.Trim();
+                        this.saveFileNamePath = inputFieldComponent.value.Trim();
 
 			            string currentDocumentsFolder = DirectoryMapper.GetDocumentsFolder();
     			        string extensionPath = DirectoryMapper.GetSenseDocumentExtensionPath();

@@ -94,15 +94,15 @@ namespace UnitySense
 
         public void FadeTipsOut()
         {
-            float startOpacity = 1f;
+            float fadeDuration = 1f;
             float endOpacity = 0f;
 
             for (int i = 0; i < scanTipsR200.Length; ++i)
             {
                 if(scanTipsR200[i] != null)
                 {
-                    TweenAlpha.Begin(scanTipsR200[i], startOpacity, endOpacity);
-                    TweenAlpha.Begin(subLabel.gameObject, startOpacity, endOpacity);
+                    TweenAlpha.Begin(scanTipsR200[i], fadeDuration, endOpacity);
+                    TweenAlpha.Begin(subLabel.gameObject, fadeDuration, endOpacity);
                 }
             }
 
@@ -110,22 +110,22 @@ namespace UnitySense
             {
                 if(scanTipsSR300[i] != null)
                 {
-                    TweenAlpha.Begin(scanTipsSR300[i], startOpacity, endOpacity);
+                    TweenAlpha.Begin(scanTipsSR300[i], fadeDuration, endOpacity);
                 }
             }
         }
 
         public void FadeTipsIn()
         {
-            float startOpacity = 2f;
+            float fadeDuration = 2f;
             float endOpacity = 1f;
 
             for (int i = 0; i < scanTipsR200.Length; ++i)
             {
                 if(scanTipsR200[i] != null)
                 {
-                    TweenAlpha.Begin(scanTipsR200[i], startOpacity, endOpacity);
-                    TweenAlpha.Begin(subLabel.gameObject, startOpacity, endOpacity);
+                    TweenAlpha.Begin(scanTipsR200[i], fadeDuration, endOpacity);
+                    TweenAlpha.Begin(subLabel.gameObject, fadeDuration, endOpacity);
                 }
             }
 
@@ -133,17 +133,17 @@ namespace UnitySense
             {
                 if(scanTipsSR300[i] != null)
                 {
-                    TweenAlpha.Begin(scanTipsSR300[i], startOpacity, endOpacity);
+                    TweenAlpha.Begin(scanTipsSR300[i], fadeDuration, endOpacity);
                 }
             }
         }
 
         public void FadeIntroMessageOut()
         {
-            float startOpacity = 2f;
+            float fadeDuration = 2f;
             float endOpacity = 0f;
 
-            TweenAlpha.Begin(label.gameObject, startOpacity, endOpacity);
+            TweenAlpha.Begin(label.gameObject, fadeDuration, endOpacity);
         }
 
         public void ResetIntroMessage()

@@ -338,7 +338,7 @@ namespace UnitySense
             }
 
             //Update the help message UI
-            float scanHelpMessageMoveDup = scanHelpMessageMoveSpeed;
+            float messageMoveSpeed = scanHelpMessageMoveSpeed;
             switch (currentMessageBoxState)
             {
                 case MessageBoxStates.DISABLED:
@@ -351,7 +351,7 @@ namespace UnitySense
                     //move the box to minimized the view
                     if (scanHelpMessageFrameTop < scanHelpMessageMinTop)
                     {
-                        scanHelpMessageFrameTop += scanHelpMessageMoveDup * Time.deltaTime;
+                        scanHelpMessageFrameTop += messageMoveSpeed * Time.deltaTime;
                     }
 
                     if (scanHelpMessageFrameTop > scanHelpMessageMinTop)
@@ -374,7 +374,7 @@ namespace UnitySense
                     //move the box to maximized the view
                     if (scanHelpMessageFrameTop > scanHelpMessageMaxTop)
                     {
-                        scanHelpMessageFrameTop -= scanHelpMessageMoveDup * Time.deltaTime;
+                        scanHelpMessageFrameTop -= messageMoveSpeed * Time.deltaTime;
                     }
 
                     if (scanHelpMessageFrameTop < scanHelpMessageMaxTop)
@@ -638,13 +638,13 @@ namespace UnitySense
                 SetScannerState(ScanStates.COUNT_DOWN);
 
                 UILabel countOneLabel = countOne.GetComponent<UILabel>();
-                int count_temp = scanApplication.GetCountDownTimeDuration();
+                int countDownDuration = scanApplication.GetCountDownTimeDuration();
 
                 countOne.SetActive(true);
                 startScanButton.SetActive(false);
                 resumeScanButton.SetActive(false);
 
-                for (int i = count_temp; i > 0; i--)
+                for (int i = countDownDuration; i > 0; i--)
                 {
                     countOneLabel.text = i.ToString();
                     yield return new WaitForSeconds(1);

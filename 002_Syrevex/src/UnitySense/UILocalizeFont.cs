@@ -82,7 +82,7 @@ public class UILocalizeFont : MonoBehaviour
             {
                 if (Localization.language == appView.localizationLanguages[i])
                 {
-                    if ((bool)appView.localizationFonts[i])
+                    if (appView.localizationFonts[i])
                     {
                         thisLabel.ambigiousFont = appView.localizationFonts[i];
                         foundFont = true;
