@@ -190,9 +190,6 @@ namespace Syrevex
 		/// <returns>The install.</returns>
 		public IEnumerator CheckInstall()
 		{
-			// == binds tighter than &&, so this comparison only applies to adpInitialized and
-			// gives the same result as testing it directly.
-			bool trueValue = true;
 			bool allRequirementsMet = false;
 
 			// The loop always yields at least once, even when all flags are already set, so the
@@ -200,7 +197,7 @@ namespace Syrevex
 			while(!allRequirementsMet)
 			{
 				// This method is looping until content is copied, geo files are copied and ADP is initialized.
-				allRequirementsMet = contentCopied && geoFilesCopied && adpInitialized == trueValue;
+				allRequirementsMet = contentCopied && geoFilesCopied && adpInitialized;
 				yield return null;
 			}
 

@@ -438,7 +438,7 @@ namespace UnitySense
 				break;
 			}
 			
-            const float frameRate = 450;
+            const float messageMoveSpeed = 450;
 
 			switch (currentMessageBoxState) {
 			case MessageBoxStates.DISABLED:
@@ -448,7 +448,7 @@ namespace UnitySense
 				break;
 			case MessageBoxStates.MINIMIZE:
 				if (scanHelpMessageFrameTop < 164) {
-					scanHelpMessageFrameTop += frameRate * Time.deltaTime;
+					scanHelpMessageFrameTop += messageMoveSpeed * Time.deltaTime;
 				}
 				if (scanHelpMessageFrameTop > 164) {
 					scanHelpMessageFrameTop = 164;
@@ -464,7 +464,7 @@ namespace UnitySense
 				break;
 			case MessageBoxStates.MAXIMIZE:
 				if (scanHelpMessageFrameTop > 24) {
-					scanHelpMessageFrameTop -= frameRate * Time.deltaTime;
+					scanHelpMessageFrameTop -= messageMoveSpeed * Time.deltaTime;
 				}
 				if (scanHelpMessageFrameTop < 24) {
 					scanHelpMessageFrameTop = 24;

@@ -338,7 +338,6 @@ namespace UnitySense
             }
 
             //Update the help message UI
-            float messageMoveSpeed = scanHelpMessageMoveSpeed;
             switch (currentMessageBoxState)
             {
                 case MessageBoxStates.DISABLED:
@@ -351,7 +350,7 @@ namespace UnitySense
                     //move the box to minimized the view
                     if (scanHelpMessageFrameTop < scanHelpMessageMinTop)
                     {
-                        scanHelpMessageFrameTop += messageMoveSpeed * Time.deltaTime;
+                        scanHelpMessageFrameTop += scanHelpMessageMoveSpeed * Time.deltaTime;
                     }
 
                     if (scanHelpMessageFrameTop > scanHelpMessageMinTop)
@@ -374,7 +373,7 @@ namespace UnitySense
                     //move the box to maximized the view
                     if (scanHelpMessageFrameTop > scanHelpMessageMaxTop)
                     {
-                        scanHelpMessageFrameTop -= messageMoveSpeed * Time.deltaTime;
+                        scanHelpMessageFrameTop -= scanHelpMessageMoveSpeed * Time.deltaTime;
                     }
 
                     if (scanHelpMessageFrameTop < scanHelpMessageMaxTop)
